@@ -1,0 +1,7 @@
+namespace MileRo.DataService
+{
+    /// <summary>
+    /// Обновление виртуальных выписок
+    /// </summary>
+    public delegate void UpdateExtractsVirtualDelegate();
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Windows.Forms;
+
+namespace MileRo.DataService
+{
+    /// <summary>
+    /// Обновление документов гарантии
+    /// </summary>
+    /// <param name="nClientGyaranteeID">ID клиентского документа гарантии</param>
+    /// <param name="dtGuarantDate">Дата документа, который обновился</param>
+    public delegate void UpdateGuarantDelegate(int nClientGyaranteeID, DateTime dtGuarantDate);
+}

@@ -1,0 +1,10 @@
+using System.Security.Cryptography.X509Certificates;
+using BridaVia;
+
+namespace ElveRel.Token318
+{
+    public class NkidllException : BridaVia.DsException
+    {
+        public NkidllException(uint errorCode) : base(errorCode) { }
+    }
+}

@@ -1,0 +1,4 @@
+namespace Secure
+{
+    public delegate void ProcessErrorDelegate(string strError);
+}

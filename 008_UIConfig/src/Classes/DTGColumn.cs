@@ -1,0 +1,54 @@
+using System;
+
+namespace UIConfig.Classes
+{
+    //Class control item in DatagridView
+    /// <summary>
+    /// Класс, контролирующий поля
+    /// </summary>
+    [Serializable]
+    public class DTGColumn
+    {
+        private bool m_bVisible;
+        public String m_strName;
+        private String m_strHeaderText;
+        public int m_nDisplayIndex;
+        public int m_nWidth = 100;
+
+        //Constructors
+        public DTGColumn(bool bVisible, String strName, String strHeaderText, int nDisplayIndex)
+        {
+            m_bVisible = bVisible;
+            m_strName = strName;
+            m_strHeaderText = strHeaderText;
+            m_nDisplayIndex = nDisplayIndex;
+        }
+
+        public DTGColumn(bool bVisible, String strName, String strHeaderText, int nDisplayIndex, int nWidth)
+        {
+            m_bVisible = bVisible;
+            m_strName = strName;
+            m_strHeaderText = strHeaderText;
+            m_nDisplayIndex = nDisplayIndex;
+            m_nWidth = nWidth;
+        }
+
+        public bool Visible
+        {
+            get { return m_bVisible; }
+            set { m_bVisible = value; }
+        }
+
+        public String HeaderText
+        {
+            get { return m_strHeaderText; }
+            set { m_strHeaderText = value; }
+        }
+
+        public int DisplayIndex
+        {
+            get { return m_nDisplayIndex; }
+            set { m_nDisplayIndex = value; }
+        }
+    }
+}
