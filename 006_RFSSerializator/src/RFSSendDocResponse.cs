@@ -133,8 +133,7 @@ namespace RFSSerializator
             catch (Exception exc)
             {
                 retVal = null;
-                // The message prefix names RFSSendDocRequest although this is the response reader.
-                strExMsg = "RFSSendDocRequest.Deserialize : " + exc.Message;
+                strExMsg = "RFSSendDocResponse.Deserialize : " + exc.Message;
             }
             return retVal;
         }

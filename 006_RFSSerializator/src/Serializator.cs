@@ -82,8 +82,8 @@ namespace RFSSerializator
                         xwS.Encoding = Encoding.UTF8;
                         XmlWriter wr = XmlWriter.Create(str, xwS);
                         dt.WriteXml(wr);
-                        // The array is taken before the writer is closed; XmlWriter buffers
-                        // output, so content may be missing unless it was flushed first.
+                        // XmlWriter buffers output: flush it before the array is taken.
+                        wr.Flush();
                         retVal = str.ToArray();
                         wr.Close();
                         str.Close();
@@ -151,6 +151,7 @@ namespace RFSSerializator
                         xwS.Encoding = Encoding.UTF8;
                         XmlWriter wr = XmlWriter.Create(str, xwS);
                         dt.WriteXml(wr);
+                        wr.Flush();
                         retVal = str.ToArray();
                         wr.Close();
                         str.Close();
