@@ -6,6 +6,7 @@ using System.IO.Compression;
 using System.Diagnostics;
 using BridaVia.Algorithms;
 using ElveRel;
+using TokenCommon = ElveRel.TokenCommon;
 using System.Security.Cryptography.X509Certificates;
 using BridaVia;
 
@@ -155,7 +156,7 @@ namespace Secure
                 return null;
             }
 
-            if (CryptoService.SignVerify(rawdataSekarepleAku, ref rawExtractMessage, ref strError))
+            if (CryptoService.SignVerify(rawdataSekarepleAku, ref rawExtractMessage, out strError))
             {         
                 using (System.IO.MemoryStream ms = new System.IO.MemoryStream(rawExtractMessage))
                 {
@@ -198,7 +199,7 @@ namespace Secure
                     return null;
                 }
 
-                if (CryptoService.SignVerify(rawdataSekarepleAku, ref rawExtractMessage, ref strVerifyError))
+                if (CryptoService.SignVerify(rawdataSekarepleAku, ref rawExtractMessage, out strVerifyError))
                 {
                     using (System.IO.MemoryStream ms = new System.IO.MemoryStream(rawExtractMessage))
                     {

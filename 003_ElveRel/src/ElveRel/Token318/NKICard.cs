@@ -4,7 +4,6 @@ using System.Security.Cryptography.X509Certificates;
 
 namespace ElveRel.Token318
 {
-    public delegate void ProcessErrorDelegate(string strErr);
     public sealed class NKICard
     {
         public static bool bIsStub = false;

@@ -1,5 +1,4 @@
 using System;
-using BridaVia = global::BridaVia;
 
 namespace ElveRel.Token337
 {

@@ -1,5 +1,4 @@
 using System;
-using Cl3Protos = Cl3Protos;
 
 namespace ElveRel.Token337
 {

@@ -1,4 +1,3 @@
-using Cl3Protos = Cl3Protos;
 
 namespace ElveRel.Token337
 {

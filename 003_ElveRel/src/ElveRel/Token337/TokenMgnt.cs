@@ -1,6 +1,5 @@
 using System;
 using System.Text;
-using BridaVia = BridaVia;
 using System.Security.Principal;
 using System.Security.Cryptography.X509Certificates;
 using Cl3Protos;
