@@ -266,14 +266,14 @@ namespace DBUpdater.MDBUpadate
         /// <returns></returns>
         public bool CheckOnCreateTable(string strCmd, out string strMsg)
         {
-            // The keyword may appear anywhere, matched case-insensitively, but the name is cut at
-            // a fixed offset from the start of the command and ends before the first '('. A
-            // command with no '(' throws here, and the caller reports it as a failed command.
+            // The keyword may appear anywhere, matched case-insensitively; the name follows it and
+            // ends before the first '('. A command with no '(' throws here, and the caller reports
+            // it as a failed command.
             strMsg = string.Empty;
             if (strCmd.ToUpper().Contains("CREATE TABLE "))
             {
-                int nIndex = "CREATE TABLE ".Length;
-                string strFromIndex = strCmd.Substring(nIndex + 1, strCmd.Length - nIndex - 1).Trim();
+                int nIndex = strCmd.ToUpper().IndexOf("CREATE TABLE ") + "CREATE TABLE ".Length;
+                string strFromIndex = strCmd.Substring(nIndex).Trim();
                 int nIndex1 = strFromIndex.IndexOf('(');
                 string strTableName = strFromIndex.Substring(0, nIndex1).Trim();
                 // True makes the caller skip the command.
