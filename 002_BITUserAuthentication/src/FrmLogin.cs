@@ -15,6 +15,7 @@ using System.Net.NetworkInformation;
 using ElveRel;
 using ElveRel.Token318;
 using ElveRel.Token337;
+using TokenCommon = ElveRel.TokenCommon;
 
 namespace BITUserAuthentication
 {

@@ -1,0 +1,3 @@
+// FrmLogin.cs imports these namespaces; nothing it uses is declared in them.
+namespace DigitalSignDSTU { }
+namespace AdaptLib { }
