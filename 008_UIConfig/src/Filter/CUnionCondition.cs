@@ -3,26 +3,54 @@ using System;
 namespace UIConfig.Filter
 {
     /// <summary>
-    /// Pairs an id with a display name; neither can change after construction.
+    /// Pairs an id with a display name.
     /// </summary>
     public class CUnionCondition
     {
-        public CUnionCondition(int nId, String strName) 
-        {
-            nUnionId = nId;
-            strUnionName = strName;
-        }
+        #region Public Properties
+
+        #region Id
 
         public int UnionId
         {
             get { return nUnionId; }
-        }
-        public String UnionName
-        {
-            get { return strUnionName; }
+            set { nUnionId = value; }
         }
 
-        private int nUnionId = 0;
-        private String strUnionName = null;
+        #endregion
+
+        #region UnionName
+
+        public string UnionName
+        {
+            get { return strUnionName; }
+            set { strUnionName = value; }
+        }
+
+        #endregion
+
+        #endregion
+
+        #region Members
+
+        private int nUnionId;
+        private string strUnionName = string.Empty;
+
+        #endregion
+
+        #region Constructors
+
+        public CUnionCondition()
+        {
+
+        }
+
+        public CUnionCondition(int UnionId, string UnionName)
+        {
+            this.nUnionId = UnionId;
+            this.strUnionName = UnionName;
+        }
+
+        #endregion
     }
 }

@@ -3,6 +3,26 @@ using System.Globalization;
 using System.Text;
 
 namespace UIConfig.Filter {
+#region Enum
+
+public enum FilterType : int
+{
+    eEmpty = 0,
+    //String
+    eBegin = 1,
+    eContains = 2,
+    eEnd = 3,
+    //Other
+    eEQ = 4,
+    eGE = 5,
+    eGT = 6,
+    eLE = 7,
+    eLT = 8,
+    eNE = 9
+};
+
+#endregion
+
 /// <summary>
 /// Item of filtration
 /// </summary>
@@ -35,6 +55,54 @@ public class CFilterItem {
         this.tDataType = tDataType;
         this.nUnionID = nUnionID;
     }
+
+    #region Constructors
+
+    public CFilterItem()
+    {
+        tDataType = System.Type.GetType("System.String");
+    }
+
+    public CFilterItem(int nID, string strHeaderText, System.Type dtType)
+    {
+        this.nId = nID;
+        this.strHeaderText = strHeaderText;
+        this.tDataType = dtType;
+    }
+
+    public CFilterItem(int nId, string strHeaderText, System.Type dtType, string strFilterString, int nFilterType, int nUnionID)
+    {
+        this.nId = nId;
+        this.strHeaderText = strHeaderText;
+        this.tDataType = dtType;
+
+        this.strFilterValue = strFilterString;
+        this.nFilterType = nFilterType;
+        this.nUnionID = nUnionID;
+    }
+
+    #endregion
+
+    #region Id
+            
+    public int Id
+    {
+        get { return nId; }
+        set { nId = value; }
+    }
+
+    #endregion
+
+    #region FilterType
+    
+    public int FilterType
+    {            
+        get { return nFilterType; }
+        set { nFilterType = value; }
+    }
+
+    #endregion
+
     /// <summary>
     /// Gets or sets the name of the column in the DataGridView
     /// </summary>
@@ -75,13 +143,140 @@ public class CFilterItem {
         set { nUnionID = value; }
     }
 
+    #region Public Methods
+
+    public string GenerateItemString(out string strMessage)
+    {
+        strMessage = string.Empty;
+
+        char DelimChar = (tDataType == typeof(string)) ? '\'' : '\0';
+        string strResult = string.Empty;
+
+        switch (nFilterType)
+        {
+            case (int)UIConfig.Filter.FilterType.eEmpty:
+                // No operator set (the rows of FrmFilter): the condition follows the column's type.
+                return GenerateTypeString(out strMessage);
+
+            case (int)UIConfig.Filter.FilterType.eBegin:
+                {
+                    if (tDataType == typeof(string))
+                    {
+                        string val = strFilterValue.Trim().Replace(" ", "_");
+                        if (!CStringChecked.CheckLatin(val))
+                        {
+                            strMessage = CStringChecked.ErrorMessage(val, this.HeaderText);
+                            return string.Empty;
+                        }
+
+                        strResult = "(\"" + EscapeLiteral(val, '"') + "\" like (" + strHeaderText + " +'%'))";
+                    }
+                    else
+                    {
+                        strMessage = "Даний тип фільтру працює тільки для типу \" Рядок \" !";
+                    }
+                    break;
+                }
+
+            case (int)UIConfig.Filter.FilterType.eContains:
+                {
+                    if (tDataType == typeof(string))
+                    {
+                        string val = strFilterValue.Trim().Replace(" ", "_");
+                        if (!CStringChecked.CheckLatin(val))
+                        {
+                            strMessage = CStringChecked.ErrorMessage(val, this.HeaderText);
+                            return string.Empty;
+                        }
+
+                        strResult = "(n\'" + EscapeLiteral(val, '\'') + "\' like (N\'%\'+" + strHeaderText + "+N\'%\'))";
+                    }
+                    else
+                    {
+                        strMessage = "Даний тип фільтру працює для типу \" Рядок \" !";
+                    }
+                    break;
+                }
+
+            case (int)UIConfig.Filter.FilterType.eEnd:
+                {
+                    if (tDataType == typeof(string))
+                    {
+                        string val = strFilterValue.Trim().Replace(" ", "_");
+                        if (!CStringChecked.CheckLatin(val))
+                        {
+                            strMessage = CStringChecked.ErrorMessage(val, this.HeaderText);
+                            return string.Empty;
+                        }
+
+                        strResult = "(\"" + EscapeLiteral(val, '"') + "\" like ('%' + " + strHeaderText + "))";
+                    }
+                    else
+                    {
+                        strMessage = "Даний тип фільтру працює для типу \" Рядок \" !";
+                    }
+                    break;
+                }
+            case (int)UIConfig.Filter.FilterType.eEQ:
+                {
+                    strResult = "(" + this.strHeaderText + "=" + DelimChar + EscapeLiteral(this.strFilterValue, DelimChar) + DelimChar + ")";
+                    break;
+                }
+            case (int)UIConfig.Filter.FilterType.eGE:
+                {
+                    strResult = "(" + this.strHeaderText + ">=" + DelimChar + EscapeLiteral(this.strFilterValue, DelimChar) + DelimChar + ")";
+                    break;
+                }
+            case (int)UIConfig.Filter.FilterType.eGT:
+                {
+                    strResult = "(" + this.strHeaderText + ">" + DelimChar + EscapeLiteral(this.strFilterValue, DelimChar) + DelimChar + ")";
+                    break;
+                }
+            case (int)UIConfig.Filter.FilterType.eLE:
+                {
+                    strResult = "(" + this.strHeaderText + "<=" + DelimChar + EscapeLiteral(this.strFilterValue, DelimChar) + DelimChar + ")";
+                    break;
+                }
+            case (int)UIConfig.Filter.FilterType.eLT:
+                {
+                    strResult = "(" + this.strHeaderText + "<" + DelimChar + EscapeLiteral(this.strFilterValue, DelimChar) + DelimChar + ")";
+                    break;
+                }
+            case (int)UIConfig.Filter.FilterType.eNE:
+                {
+                    strResult = "(" + this.strHeaderText + "<>" + DelimChar + EscapeLiteral(this.strFilterValue, DelimChar) + DelimChar + ")";
+                    break;
+                }
+
+            default:
+                {
+                    strMessage = "Фільтр відсутній! (Не був знайдений елемент відповідного фільтру)";
+                    break;
+                }
+        }
+
+        return strResult;
+    }
+
+    private static string EscapeLiteral(string val, char delim)
+    {
+        if (val == null || delim == '\0')
+        {
+            return val;
+        }
+
+        return val.Replace(delim.ToString(), new string(delim, 2));
+    }
+
+    #endregion
+
     /// <summary>
     /// Generates a string according to the item
     /// </summary>
     /// <param name="strErrConvert">return string with the error. If something is wrong
     /// with the input, we return the name of the column with the problem in strErrConvert</param>
     /// <returns></returns>
-    public string GenerateItemString(out string strErrConvert) {
+    private string GenerateTypeString(out string strErrConvert) {
         // An empty return means either no condition or an error. Callers tell them apart by
         // whether strErrConvert is empty.
         strErrConvert = string.Empty;
@@ -241,7 +436,15 @@ public class CFilterItem {
     /// <summary>
     /// Condition (AND, OR...)
     /// </summary>
-    private int nUnionID;
+    private int nUnionID = 1;
+    /// <summary>
+    /// Id of the item
+    /// </summary>
+    private int nId;
+    /// <summary>
+    /// Operator of the condition (FilterType); eEmpty builds the condition from the column's type
+    /// </summary>
+    private int nFilterType;
 
     #endregion
 }
