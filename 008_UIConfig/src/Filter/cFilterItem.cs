@@ -255,7 +255,8 @@ public class CFilterItem {
                 }
         }
 
-        return strResult;
+        // DelimChar '\0' means no delimiter (a column that is not a string): it must not stay in the text.
+        return strResult.Replace("\0", string.Empty);
     }
 
     private static string EscapeLiteral(string val, char delim)
