@@ -129,8 +129,8 @@ namespace System.Data.OleDb
             try
             {
                 c.Open();
-                Run(c, "CREATE TABLE IF NOT EXISTS MSysPassword (Pwd TEXT)", null, false);
-                string strStored = Convert.ToString(Run(c, "SELECT Pwd FROM MSysPassword", null, true));
+                Run(c, "CREATE TABLE IF NOT EXISTS MSysPassword (Pwd TEXT)", false);
+                string strStored = Convert.ToString(Run(c, "SELECT Pwd FROM MSysPassword", true));
                 // A database without a password opens with any password, as in Jet.
                 if (strStored.Length > 0 && strStored != strPassword)
                     throw new OleDbException("Not a valid password.", OleDbException.DbSecEAuthFailed);
@@ -173,12 +173,12 @@ namespace System.Data.OleDb
             {
                 Match m = rxPassword.Match(strSql);
                 if (!m.Success)
-                    return Run(sqlConn, strSql, lstParams, bScalar);
+                    return Run(sqlConn, strSql, bScalar, lstParams.ConvertAll(p => p.Value).ToArray());
 
-                if (Unquote(m.Groups[2].Value) != Convert.ToString(Run(sqlConn, "SELECT Pwd FROM MSysPassword", null, true)))
+                if (Unquote(m.Groups[2].Value) != Convert.ToString(Run(sqlConn, "SELECT Pwd FROM MSysPassword", true)))
                     throw new OleDbException("Not a valid password.", OleDbException.DbSecEAuthFailed);
-                Run(sqlConn, "DELETE FROM MSysPassword", null, false);
-                Run(sqlConn, "INSERT INTO MSysPassword (Pwd) VALUES (?)", new List<OleDbParameter> { new OleDbParameter(null, OleDbType.VarWChar, 0, ParameterDirection.Input, 0, 0, null, DataRowVersion.Current, false, Unquote(m.Groups[1].Value)) }, false);
+                Run(sqlConn, "DELETE FROM MSysPassword", false);
+                Run(sqlConn, "INSERT INTO MSysPassword (Pwd) VALUES (?)", false, Unquote(m.Groups[1].Value));
                 return 0;
             }
             catch (SqliteException ex)
@@ -187,13 +187,13 @@ namespace System.Data.OleDb
             }
         }
 
-        private static object Run(SqliteConnection c, string strSql, List<OleDbParameter> lstParams, bool bScalar)
+        // The values bind to the ? markers by position.
+        private static object Run(SqliteConnection c, string strSql, bool bScalar, params object[] values)
         {
             using (SqliteCommand cmd = new SqliteCommand(strSql, c))
             {
-                if (lstParams != null)
-                    foreach (OleDbParameter p in lstParams)
-                        cmd.Parameters.Add(new SqliteParameter { Value = p.Value ?? DBNull.Value });
+                foreach (object value in values)
+                    cmd.Parameters.Add(new SqliteParameter { Value = value ?? DBNull.Value });
                 if (bScalar)
                     return cmd.ExecuteScalar();
                 return cmd.ExecuteNonQuery();
