@@ -114,7 +114,7 @@ namespace BridaVia
         }
     }
 
-    /// <summary>Builds (or adds signers to) a CMS SignedData: signers sign with their own keys at ensureSigned/getEncoded;
+    /// <summary>Builds (or adds signers to) a CMS SignedData carrying the signers' certificates: signers sign with their own keys at ensureSigned/getEncoded;
     /// signing time and a signature time stamp (RFC 3161 token as unsigned attribute) when asked.</summary>
     public class CmsAdvanced
     {
@@ -167,6 +167,8 @@ namespace BridaVia
             if (key == null) throw new DsInvalidParamException();
             Certificate cert = new Certificate(certificate);
             signers.Add(new PendingSigner { cert = cert, key = key });
+            // the signer's certificate travels with the message, so that a receiver can verify it
+            addCertificate(certificate);
             return new SignerInfo(cert);
         }
 
