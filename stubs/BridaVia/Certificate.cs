@@ -84,7 +84,7 @@ namespace BridaVia
 
         public DateTime getNotBefore() { return cs.StartDate.ToDateTime(); }
 
-        internal DateTime NotAfter { get { return cs.EndDate.ToDateTime(); } }
+        public DateTime getNotAfter() { return cs.EndDate.ToDateTime(); }
 
         /// <summary>First byte of the key usage bits (0x80 digital signature ... 0x02 CRL sign); 0xFF without the extension.</summary>
         public byte getKu()

@@ -136,6 +136,9 @@ namespace BridaVia
         private string tspUrl;
         private bool signingTime;
 
+        /// <summary>Type of the signed content (data unless a caller of this assembly, such as a time-stamp token, sets another).</summary>
+        internal string ContentType = Cms.OID_DATA;
+
         public CmsAdvanced(bool contentAttached, CryptoAlgorithmFactory algs)
         {
             this.contentAttached = contentAttached;
@@ -148,6 +151,7 @@ namespace BridaVia
             this.algs = algs;
             SignedData sd = Cms.Parse(encoded);
             existingContent = Cms.Content(sd);
+            ContentType = sd.EncapContentInfo.ContentType.Id;
             contentAttached = existingContent != null;
             foreach (Asn1Encodable e in sd.SignerInfos) existing.Add(Asn1SignerInfo.GetInstance(e));
             if (sd.Certificates != null)
@@ -196,7 +200,7 @@ namespace BridaVia
                 s.key.digestUpdate(data);
                 byte[] hash = s.key.digestGet();
                 Asn1EncodableVector attrs = new Asn1EncodableVector(
-                    new Attribute(new DerObjectIdentifier(Cms.OID_CONTENT_TYPE), new DerSet(new DerObjectIdentifier(Cms.OID_DATA))),
+                    new Attribute(new DerObjectIdentifier(Cms.OID_CONTENT_TYPE), new DerSet(new DerObjectIdentifier(ContentType))),
                     new Attribute(new DerObjectIdentifier(Cms.OID_MESSAGE_DIGEST), new DerSet(new DerOctetString(hash))));
                 if (signingTime)
                     attrs.Add(new Attribute(new DerObjectIdentifier(Cms.OID_SIGNING_TIME), new DerSet(new Org.BouncyCastle.Asn1.Cms.Time(DateTime.UtcNow))));
@@ -246,7 +250,7 @@ namespace BridaVia
             }
             Asn1EncodableVector certs = new Asn1EncodableVector();
             foreach (byte[] c in certificates) certs.Add(Asn1Object.FromByteArray(c));
-            ContentInfo encap = new ContentInfo(new DerObjectIdentifier(Cms.OID_DATA), contentAttached ? new DerOctetString(Data) : null);
+            ContentInfo encap = new ContentInfo(new DerObjectIdentifier(ContentType), contentAttached ? new DerOctetString(Data) : null);
             SignedData sd = new SignedData(new DerSet(digestAlgs), encap, certs.Count > 0 ? new DerSet(certs) : null, null, new DerSet(infos));
             return new ContentInfo(new DerObjectIdentifier(Cms.OID_SIGNED), sd).GetEncoded(Asn1Encodable.Der);
         }
