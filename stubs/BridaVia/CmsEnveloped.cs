@@ -46,7 +46,11 @@ namespace BridaVia
             catch (Exception) { throw new DsDataCorruptedException(); }
         }
 
-        /// <summary>Adds a recipient; keyExchangeSchema is the scheme the caller chose (QRStruct.RecipientInfoType or kwm flags), recorded for the wrap.</summary>
+        /// <summary>
+        /// Adds a recipient. keyExchangeSchema is 0 (ktri) or 1 (kari) as ChoiceSchemaByTargetCert gives, or the kwmP112 flags
+        /// 256 | 512. A DSTU 4145 recipient is always served by key agreement; the scheme is recorded in its RecipientInfo as the
+        /// key agreement OID: 1.2.804.2.1.1.1.1.3.4 (standard DH) with flag 512, 1.2.804.2.1.1.1.1.3.5 (cofactor DH) otherwise.
+        /// </summary>
         public void addRecipient(byte[] certificate, int keyExchangeSchema)
         {
             recipients.Add(new KeyValuePair<Certificate, int>(new Certificate(certificate), keyExchangeSchema));
@@ -204,8 +208,6 @@ namespace BridaVia.Algorithms
             this.cert = cert;
             this.algs = algs;
         }
-
-        public int Schema { get { return encSchema; } }
 
         internal override RecipientInfo Wrap(byte[] cek)
         {

@@ -14,10 +14,7 @@ namespace BridaVia.Pkcs11.Wrapper
 
     public enum CKO
     {
-        DATA = 0,
         CERTIFICATE = 1,
-        PUBLIC_KEY = 2,
-        PRIVATE_KEY = 3,
     }
 
     public static class CkaCodes
