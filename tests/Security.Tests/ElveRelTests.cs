@@ -112,6 +112,18 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void TokenCarrierWithoutDeviceFailsWithItsMessage()
+        {
+            string strError;
+            Assert.False(CryptoService.CheckPin(TokenMediaType.PFXprog, fx.Pin, 0, out strError));
+            Assert.Equal("Тип пристрою не підтримується", strError);
+            Assert.False(CryptoService.CheckPin(TokenMediaType.Avtor318, fx.Pin, 1, out strError));
+            Assert.Equal("Засіб КЗІ не підключено", strError);
+            Assert.False(CryptoService.CheckPin(TokenMediaType.Avtor337chip, fx.Pin, 1, out strError));
+            Assert.NotEqual(string.Empty, strError);
+        }
+
+        [Fact]
         public void CheckUsageAppliesOnlyTheAskedRules()
         {
             // the fixture's certificate: digital signature and key agreement
