@@ -83,11 +83,11 @@ namespace ElveRel.CRL
             if (verifier == null)
                 return false;
 
-            byte[] data = null;
+            byte[] data = crl.getTbsCertList();
 
             verifier.update(data);
 
-            bool verified = verifier.verify(data);
+            bool verified = verifier.verify(crl.getSignature());
 
             return verified;
         }
