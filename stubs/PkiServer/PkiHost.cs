@@ -246,9 +246,10 @@ namespace PkiServer
                 server.Revoke(long.Parse(parts[0]), parts.Length > 1 ? int.Parse(parts[1]) : 0);
             }
             server.Start(Convert.ToInt32(args.Length > 0 ? args[0] : "8090"));
-            File.WriteAllBytes("pki-ca.cer", server.CaCertificate);
+            string strCa = Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "pki-ca.cer");
+            File.WriteAllBytes(strCa, server.CaCertificate);
             Console.WriteLine("PKI server stand-in at {0} (TSP: POST timestamp-query, OCSP: POST ocsp-request, CRL: GET); CA certificate in {1}",
-                server.Url, Path.GetFullPath("pki-ca.cer"));
+                server.Url, strCa);
             Console.WriteLine("Ctrl+C to stop.");
             ManualResetEvent stop = new ManualResetEvent(false);
             Console.CancelKeyPress += (s, e) => { e.Cancel = true; stop.Set(); };
