@@ -25,9 +25,10 @@ namespace MileRo.Properties
         }
 
         /// <summary>
-        /// Каталог файлових ключів та сертифікатів
+        /// Каталог файлових ключів та сертифікатів (спочатку - каталог keys, куди заглушка сервера РФС
+        /// записує демонстраційний ключ)
         /// </summary>
-        [UserScopedSetting, DefaultSettingValue("")]
+        [UserScopedSetting, DefaultSettingValue("keys")]
         public string PFXFolderPath
         {
             get { return ((string)(this["PFXFolderPath"])); }
