@@ -425,8 +425,8 @@ namespace BITUserAuthentication
                 string strError = string.Empty;
 
                 // There is nothing to load without a bound, selected device. The certificate list
-                // is then left as it was.
-                if ((lstTokenDevices == null || lstTokenDevices.Count <= 0 || bindSrcTokenDevices.DataSource == null) || bindSrcTokenDevices.Current == null )
+                // is then left as it was. (Mono raises PositionChanged once before a position is set.)
+                if ((lstTokenDevices == null || lstTokenDevices.Count <= 0 || bindSrcTokenDevices.DataSource == null) || bindSrcTokenDevices.Position < 0 || bindSrcTokenDevices.Current == null )
                 {
                     return;
                 }
