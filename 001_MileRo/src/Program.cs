@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Threading;
 using System.Windows.Forms;
 
 using UIConfig;
@@ -16,6 +17,10 @@ namespace MileRo
         {
             Application.EnableVisualStyles();
             Application.SetCompatibleTextRenderingDefault(false);
+            // an exception in a window's handler is logged and the program goes on
+            Application.ThreadException += delegate(object sender, ThreadExceptionEventArgs e) { CLogger.WriteToLog(e.Exception.ToString()); };
+            // Mono saves a user setting that was never assigned as empty: the key folder is assigned so that it is kept
+            Properties.Settings.Default.PFXFolderPath = Properties.Settings.Default.PFXFolderPath;
             try
             {
                 UserConfiguration.Configuration.LoadConfig();

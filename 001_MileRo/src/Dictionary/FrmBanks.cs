@@ -24,8 +24,6 @@ namespace MileRo.Dictionary
             DataTable tblBanks = CDataServiceLayer.Instance.Data.Tables["tblBanks"];
             if (tblBanks == null) return;
             dgvBanks.DataSource = new DataView(tblBanks, String.Empty, "MFO", DataViewRowState.CurrentRows);
-            foreach (DataGridViewColumn col in dgvBanks.Columns)
-                col.Visible = col.DataPropertyName == "MFO" || col.DataPropertyName == "BankName";
         }
 
         /// <summary>
@@ -76,6 +74,9 @@ namespace MileRo.Dictionary
             // 
             this.dgvBanks.AllowUserToAddRows = false;
             this.dgvBanks.AllowUserToDeleteRows = false;
+            this.dgvBanks.AutoGenerateColumns = false;
+            this.dgvBanks.Columns.Add(new DataGridViewTextBoxColumn() { Name = "MFO", DataPropertyName = "MFO", HeaderText = "МФО", FillWeight = 30 });
+            this.dgvBanks.Columns.Add(new DataGridViewTextBoxColumn() { Name = "BankName", DataPropertyName = "BankName", HeaderText = "Назва банку" });
             this.dgvBanks.Anchor = AnchorStyles.Top | AnchorStyles.Bottom | AnchorStyles.Left | AnchorStyles.Right;
             this.dgvBanks.AutoSizeColumnsMode = DataGridViewAutoSizeColumnsMode.Fill;
             this.dgvBanks.Location = new System.Drawing.Point(8, 8);

@@ -61,8 +61,8 @@ namespace MileRo.Import
             string tableName = SafeTableName(Edrpou);
             // The table name doubles as the file name, so this is the path Jet creates for CREATE
             // TABLE. Only FileName is not filtered.
-            string fileName = strDataBase + "\\" + tableName + ".dbf";
-            string newFileName = strDataBase + "\\" + FileName + ".dbf";
+            string fileName = Path.Combine(strDataBase, tableName + ".dbf");
+            string newFileName = Path.Combine(strDataBase, FileName + ".dbf");
 
             try
             {
