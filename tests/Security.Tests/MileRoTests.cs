@@ -5,11 +5,20 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
+using System.Text;
+using System.Text.RegularExpressions;
+using System.Windows.Forms;
+using System.Xml;
 using BridaVia;
 using ElveRel;
 using MileRo;
 using MileRo.DataService;
 using MileRo.Documents;
+using MileRo.Guarantee;
+using MileRo.Import;
+using MileRo.Support;
+using RFSSerializator;
 using RfsServer;
 using Xunit;
 
@@ -153,6 +162,158 @@ namespace Security.Tests
                 Assert.True(Login("demo2", "new", out msg), msg);
                 CDataServiceLayer.Instance.CloseChannel();
             }
+        }
+        private static string Words(string s)
+        {
+            return Regex.Replace(s, @"\s+", " ").Trim();
+        }
+
+        [Fact]
+        public void SumsInWords_AndMonthNames()
+        {
+            using (FrmGuarantRequest frm = new FrmGuarantRequest(null))
+            {
+                Assert.Equal("одна гривня 00 копiйок", Words(frm.CurrencyToStr(1)));
+                Assert.Equal("двi гривнi 00 копiйок", Words(frm.CurrencyToStr(2)));
+                Assert.Equal("п'ять гривень 00 копiйок", Words(frm.CurrencyToStr(5)));
+                Assert.Equal("двадцять одна гривня 00 копiйок", Words(frm.CurrencyToStr(21)));
+                Assert.Equal("одна тисяча двiстi п'ятдесят гривень 07 копiйок", Words(frm.CurrencyToStr(1250.07)));
+                Assert.Equal("один мiльйон гривень 00 копiйок", Words(frm.CurrencyToStr(1000000)));
+                Assert.Equal("двадцять одна", Words(frm.NumberToStr(21)));
+                Assert.Equal("одна тисяча двiстi п'ятдесят", Words(frm.NumberToStr(1250)));
+                Assert.Equal("мiнус п'ять", Words(frm.NumberToStr(-5)));
+                Assert.Equal("один мiльйон", Words(frm.NumberToStr(1000000)));
+                Assert.Equal("січня", frm.getMonthName(1));
+                Assert.Equal("грудня", frm.getMonthName(12));
+                Assert.Equal("Error", frm.getMonthName(13));
+            }
+        }
+
+        private static void Call(Form frm, string strHandler)
+        {
+            frm.GetType().GetMethod(strHandler, BindingFlags.Instance | BindingFlags.NonPublic).Invoke(frm, new object[] { null, EventArgs.Empty });
+        }
+
+        private static T Field<T>(Form frm, string strName)
+        {
+            return (T)frm.GetType().GetField(strName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(frm);
+        }
+
+        /// <summary>Runs the handler while a timer closes the message box it shows.</summary>
+        private static void CallClosingMessageBox(Form frm, string strHandler)
+        {
+            using (Timer timer = new Timer { Interval = 300 })
+            {
+                timer.Tick += delegate
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                        if (f != frm) f.Close();
+                };
+                timer.Start();
+                Call(frm, strHandler);
+            }
+        }
+
+        [Fact]
+        public void GuaranteeRequest_IsPrefilled_KeptByOk_AndCancelDropsEdits()
+        {
+            CClientData.ClientID = 7;
+            CClientData.BrokerID = "BR7";
+            CClientData.Edrpou = "77777777";
+            CClientData.IsMemberBank = true;
+            DataSetRFS ds = new DataSetRFS();
+            DataRowView drv = new DataView(ds.tblGuaranteeRequest).AddNew();
+            using (FrmGuarantRequest frm = new FrmGuarantRequest(drv))
+            {
+                frm.Show();
+                Assert.Equal(-1, drv["GuaranteeID"]);
+                Assert.Equal(7, drv["ClientID"]);
+                Assert.Equal("77777777", drv["Edrpou"]);
+                Assert.Equal(true, drv["IsBank"]);
+                Assert.Equal(DateTime.Today, drv["DateTrade"]);
+                Assert.Equal(0m, drv["GuarantSum"]);
+
+                // the bank picker's MFO, a blocked account, a sum: its words are written when the sum box is left
+                drv["MFOBlockAcc"] = "300002";
+                Field<Binding>(frm, "bindMFOBlockAcc").ReadValue();
+                Field<TextBox>(frm, "txtBlockAcc").Text = "26002000000002";
+                Field<TextBox>(frm, "txtGuarantSum").Text = (1250.07).ToString();
+                Call(frm, "txtGuarantSum_Leave");
+                Assert.Equal(frm.CurrencyToStr(1250.07), drv["GuarantSumLetter"]);
+                frm.ValidateChildren();
+                Call(frm, "btnOk_Click");
+                Assert.Equal(DialogResult.OK, frm.DialogResult);
+            }
+            drv.EndEdit();
+            DataRow row = ds.tblGuaranteeRequest.Rows.Cast<DataRow>().Single();
+            Assert.Equal("26002000000002", row["BlockAcc"]);
+            Assert.Equal(1250.07m, row["GuarantSum"]);
+
+            using (FrmGuarantRequest frm = new FrmGuarantRequest(ds.tblGuaranteeRequest.DefaultView[0]))
+            {
+                frm.Show();
+                Field<TextBox>(frm, "txtGuarantSum").Text = "5";
+                Call(frm, "btnCancel_Click");
+            }
+            Assert.Equal(1250.07m, row["GuarantSum"]);
+        }
+
+        [Fact]
+        public void GuaranteeRequest_OkRefusesMissingBankAccountOrSum()
+        {
+            DataRowView drv = new DataView(new DataSetRFS().tblGuaranteeRequest).AddNew();
+            using (FrmGuarantRequest frm = new FrmGuarantRequest(drv))
+            {
+                frm.Show();
+                CallClosingMessageBox(frm, "btnOk_Click");
+                Assert.Equal(DialogResult.None, frm.DialogResult);
+
+                drv["MFOBlockAcc"] = "300002";
+                Field<Binding>(frm, "bindMFOBlockAcc").ReadValue();
+                CallClosingMessageBox(frm, "btnOk_Click");
+                Assert.Equal(DialogResult.None, frm.DialogResult);
+
+                Field<TextBox>(frm, "txtBlockAcc").Text = "26002000000002";
+                CallClosingMessageBox(frm, "btnOk_Click");
+                Assert.Equal(DialogResult.None, frm.DialogResult);
+            }
+        }
+
+        [Fact]
+        public void ExportTo1C_WritesTheExtractRows_OrReturnsTheError()
+        {
+            string strDir = Path.Combine(Path.GetTempPath(), "dbf" + Guid.NewGuid().ToString("N"));
+            MileRo.Properties.Settings.Default["DbfPath"] = strDir;
+            CClientData.CllientName = "Client";
+            CClientData.Edrpou = "12345678";
+            DataTable tbl = new DataTable("tblExtracts");
+            for (int i = 0; i < 16; i++) tbl.Columns.Add("c" + i, i == 6 ? typeof(DateTime) : i == 8 || i == 9 ? typeof(decimal) : typeof(string));
+            tbl.Rows.Add("1", null, "26001000000001", "R-1", "101", "1", new DateTime(2026, 12, 1), "UAH", 1250.07m, 0m, "26009000000009", "300003", "Bank", "11111111", "Seller", "Payment for services");
+            tbl.Rows.Add("1", null, "26001000000001", "R-1", "7", "2", new DateTime(2026, 12, 1), "UAH", 0m, 5000m, "26003000000003", "300002", "Bank", "87654321", "Buyer", "Refund");
+
+            string strResult = cImportAllTo1C.CreateDbf(tbl, CClientData.Edrpou, "extract");
+            Assert.Equal(Path.Combine(strDir, "extract.dbf"), strResult);
+            byte[] dbf = File.ReadAllBytes(strResult);
+            Assert.Equal(2, BitConverter.ToInt32(dbf, 4));
+            string strRecords = Encoding.ASCII.GetString(dbf, BitConverter.ToInt16(dbf, 8), dbf.Length - BitConverter.ToInt16(dbf, 8));
+            Assert.Matches("26001000000001.*Payment for services.*26001000000001.*Refund", strRecords);
+
+            Directory.Delete(strDir, true);
+            File.WriteAllText(strDir, "");
+            strResult = cImportAllTo1C.CreateDbf(tbl, CClientData.Edrpou, "extract");
+            Assert.StartsWith(Path.Combine(strDir, "12345678.dbf") + Environment.NewLine, strResult);
+            File.Delete(strDir);
+        }
+
+        [Fact]
+        public void CurrencySection_RegistersEachCurrency()
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml("<currency><currency code='XYZ' male='1'><senior one='a' two='b' five='c' /><junior one='d' two='e' five='f' /></currency><other /></currency>");
+            Assert.Null(new RusCurrencySectionHandler().Create(null, null, doc.DocumentElement));
+            Assert.True(RusCurrency.Currencies["XYZ"].male);
+            Assert.Equal("c", RusCurrency.Currencies["XYZ"].seniorFive);
+            Assert.Equal("e", RusCurrency.Currencies["XYZ"].juniorTwo);
         }
     }
 }
