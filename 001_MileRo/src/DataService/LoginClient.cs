@@ -207,9 +207,9 @@ namespace MileRo.DataService
                 ElveRel.Support.IsUseTSP = !String.IsNullOrEmpty(resp.TSPServer);
                 dsl.SetSession(strArmID, resp, rawKey, login, password);
 
+                // носій входу для наступного разу (налаштування зберігає FrmRfsSession)
                 Properties.Settings.Default.DefaultDevice = String.Join(SelectedCertDelim.ToString(), new string[] {
                     deviceType.ToString(), usbSlot.ToString(), deviceName, new X509Certificate(cert.getEncoded()).GetSerialNumberString() });
-                Properties.Settings.Default.Save();
                 return true;
             }
             catch (Exception ex)
