@@ -432,6 +432,9 @@ namespace BITUserAuthentication
                 }
                 CDevice currDev = (CDevice)bindSrcTokenDevices.Current;
                 if (currDev == null) return;
+                // Mono's bindings read the current certificate at the old position while a shorter
+                // list replaces the old one, so the position first goes back to the first certificate.
+                if (bindSrcCertificates.Count > 0) bindSrcCertificates.Position = 0;
                 int iRetVal = -1;
                 // Carriers of type 318 are read by device name, while 337 device and file carriers
                 // are read by USB slot.
