@@ -848,9 +848,9 @@ namespace BITUserAuthentication
                 {
                     MessageBox.Show(this, TranslateAuthMsg.NotToken, string.Empty, MessageBoxButtons.OK,
                                     MessageBoxIcon.Error);
-                    // The designer gives btnOK a DialogResult of OK, so the dialog would close
-                    // with OK after this handler. Every path that must keep the dialog open resets
-                    // DialogResult to None, as here.
+                    // Every path sets DialogResult itself: OK or Cancel closes the dialog, None keeps
+                    // it open, as here. btnOK carries no DialogResult, since Mono starts closing a
+                    // modal form on such a click before this handler can reset it.
                     DialogResult = DialogResult.None;
                     return;
                 }
