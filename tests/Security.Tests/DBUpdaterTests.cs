@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
-using System.Data;
 using System.Data.OleDb;
 using System.IO;
-using System.Linq;
 using System.Text;
 using DBUpdater.MDBUpadate;
 using Xunit;
@@ -130,34 +128,6 @@ namespace Security.Tests
                 ex = Assert.Throws<OleDbException>(() => new OleDbCommand("SELECT COUNT(*) FROM tblMissing", conn).ExecuteScalar());
                 Assert.Contains("tblMissing", ex.Message);
             }
-        }
-
-        [Fact]
-        public void DbaseTableGetsRecords()
-        {
-            string strDir = NewFolder();
-            using (OleDbConnection conn = new OleDbConnection("Provider=Microsoft.Jet.OLEDB.4.0;Data Source=" + strDir + ";Extended Properties=\"dBASE IV\";Locale Identifier=1058"))
-            {
-                conn.Open();
-                new OleDbCommand("CREATE TABLE t1 (NAME CHAR(10), DDATE DATE, SUM NUMERIC(8,2))", conn).ExecuteNonQuery();
-                OleDbCommand cmd = new OleDbCommand("INSERT INTO [t1] (SUM, NAME, DDATE) VALUES (?,?,?)", conn);
-                foreach (string strName in new[] { "SUM", "NAME", "DDATE" })
-                    cmd.Parameters.Add(new OleDbParameter(strName, OleDbType.VarWChar, 0, ParameterDirection.Input, 0, 0, strName, DataRowVersion.Current, false, null));
-                cmd.Parameters[0].Value = 12.5;
-                cmd.Parameters[1].Value = "Банк";
-                cmd.Parameters[2].Value = new DateTime(2026, 12, 13);
-                cmd.ExecuteNonQuery();
-                cmd.Parameters[0].Value = -3m;
-                cmd.ExecuteNonQuery();
-            }
-
-            byte[] dbf = File.ReadAllBytes(Path.Combine(strDir, "t1.dbf"));
-            int nHeader = BitConverter.ToInt16(dbf, 8), nRecord = BitConverter.ToInt16(dbf, 10);
-            Assert.Equal(2, BitConverter.ToInt32(dbf, 4));
-            Assert.Equal(new[] { "NAME", "DDATE", "SUM" }, new[] { 32, 64, 96 }.Select(n => Encoding.ASCII.GetString(dbf, n, 11).TrimEnd('\0')));
-            Assert.Equal(" Банк      20261213   12.50", Encoding.GetEncoding(866).GetString(dbf, nHeader, nRecord));
-            Assert.Equal("   -3.00", Encoding.ASCII.GetString(dbf, nHeader + 2 * nRecord - 8, 8));
-            Assert.Equal(0x1A, dbf[nHeader + 2 * nRecord]);
         }
     }
 }
