@@ -1,5 +1,6 @@
 using System;
 using System.Configuration;
+using System.Security.Cryptography.X509Certificates;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -21,6 +22,11 @@ namespace MileRo
             Application.ThreadException += delegate(object sender, ThreadExceptionEventArgs e) { CLogger.WriteToLog(e.Exception.ToString()); };
             // Mono saves a user setting that was never assigned as empty: the key folder is assigned so that it is kept
             Properties.Settings.Default.PFXFolderPath = Properties.Settings.Default.PFXFolderPath;
+            // Windows always has the personal certificate store that the carrier list opens; Mono makes it on first opening for write
+            using (X509Store store = new X509Store(StoreName.My))
+            {
+                store.Open(OpenFlags.ReadWrite);
+            }
             try
             {
                 UserConfiguration.Configuration.LoadConfig();
