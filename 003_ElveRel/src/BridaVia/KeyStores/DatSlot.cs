@@ -76,14 +76,6 @@ namespace BridaVia.KeyStores
             externalCerts = new Certificate[bagsLength];
         }
 
-        private static bool ArraysEquals(byte[] a1, byte[] a2)
-        {
-            if (a1 == null || a2 == null || a1.Length != a2.Length) return false;
-            for (int i = 0; i < a1.Length; i++)
-                if (a1[i] != a2[i]) return false;
-            return true;
-        }
-
         /// <summary>
         /// <p>Returns output byte representation of this slot: the main part followed by the companion
         /// part, if any (KeyStoreFactory.openKeyData splits them again)</p>.
@@ -245,7 +237,7 @@ namespace BridaVia.KeyStores
         public int keyByKeyIdentifier(byte[] skid)
         {
             for (int x = 0; x < bagsLength; x++)
-                if (ArraysEquals(kids[x], skid)) return x;
+                if (Zs2Slot.ArraysEquals(kids[x], skid)) return x;
             return -1;
         }
 
@@ -271,7 +263,7 @@ namespace BridaVia.KeyStores
         {
             byte[] test = KeyStoreSupport.TryGetElementBuf(pubKeyInfo, "SsG");
             for (int x = 0; x < bagsLength; x++)
-                if (ArraysEquals(test, pubkeys[x])) return x;
+                if (Zs2Slot.ArraysEquals(test, pubkeys[x])) return x;
             return -1;
         }
 
@@ -299,7 +291,7 @@ namespace BridaVia.KeyStores
             if (pubKeyInfo == null) return -1;
             byte[] test = KeyStoreSupport.TryGetElementBuf(pubKeyInfo, "SsG");
             for (int x = 0; x < bagsLength; x++)
-                if (externalCerts[x] != null && ArraysEquals(test, externalCerts[x].getPublicKey())) return x;
+                if (externalCerts[x] != null && Zs2Slot.ArraysEquals(test, externalCerts[x].getPublicKey())) return x;
             return -1;
         }
 

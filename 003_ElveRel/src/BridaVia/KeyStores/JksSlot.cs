@@ -117,14 +117,6 @@ namespace BridaVia.KeyStores
             return hashAlg.getDigest();
         }
 
-        private static bool ArraysEquals(byte[] a1, byte[] a2)
-        {
-            if (a1 == null || a2 == null || a1.Length != a2.Length) return false;
-            for (int i = 0; i < a1.Length; i++)
-                if (a1[i] != a2[i]) return false;
-            return true;
-        }
-
         /// <summary>
         /// <p>Returns output byte representation of the key store (the entries do not change here)</p>.
         /// </summary>
@@ -149,7 +141,7 @@ namespace BridaVia.KeyStores
             byte[] body = new byte[data.Length - 20], digest = new byte[20];
             Array.Copy(data, body, body.Length);
             Array.Copy(data, body.Length, digest, 0, 20);
-            if (!ArraysEquals(sha1(psw, Encoding.UTF8.GetBytes("Mighty Aphrodite"), body), digest))
+            if (!Zs2Slot.ArraysEquals(sha1(psw, Encoding.UTF8.GetBytes("Mighty Aphrodite"), body), digest))
                 return false;
             foreach (Entry e in entries)
             {
@@ -166,7 +158,7 @@ namespace BridaVia.KeyStores
                 }
                 byte[] check = new byte[20];
                 Array.Copy(prot, prot.Length - 20, check, 0, 20);
-                if (!ArraysEquals(sha1(psw, key), check))
+                if (!Zs2Slot.ArraysEquals(sha1(psw, key), check))
                 {
                     logout();
                     return false;
@@ -236,7 +228,7 @@ namespace BridaVia.KeyStores
             for (int i = 0; i < entries.Length; i++)
             {
                 Certificate cert = (entries[i].type == 1) ? entryCert(i) : null;
-                if (cert != null && ArraysEquals(cert.getSubjectKeyIdentifier(), skid)) return i;
+                if (cert != null && Zs2Slot.ArraysEquals(cert.getSubjectKeyIdentifier(), skid)) return i;
             }
             return -1;
         }
@@ -285,7 +277,7 @@ namespace BridaVia.KeyStores
             for (int i = 0; i < entries.Length; i++)
             {
                 Certificate cert = (!keysOnly || entries[i].type == 1) ? entryCert(i) : null;
-                if (cert != null && ArraysEquals(test, cert.getPublicKey())) return i;
+                if (cert != null && Zs2Slot.ArraysEquals(test, cert.getPublicKey())) return i;
             }
             return -1;
         }

@@ -117,7 +117,7 @@ namespace BridaVia.KeyStores
          * @return equality result in sense above
          */
 
-        private static bool ArraysEquals(byte[] a1, byte[] a2)
+        internal static bool ArraysEquals(byte[] a1, byte[] a2)
         {
             if (a1 == null || a2 == null || a1.Length != a2.Length) return false;
             for (int i = 0; i < a1.Length; i++)
