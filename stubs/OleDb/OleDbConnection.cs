@@ -11,6 +11,7 @@ namespace System.Data.OleDb
     using System.IO;
     using System.Text;
     using System.Text.RegularExpressions;
+    using System.Transactions;
     using Mono.Data.Sqlite;
 
     internal enum OleDbType
@@ -128,7 +129,11 @@ namespace System.Data.OleDb
             SqliteConnection c = new SqliteConnection("Data Source=" + strDataSource + ";Version=3");
             try
             {
-                c.Open();
+                // The database takes no part in an ambient transaction. Mono's NetTcpBinding channels
+                // leave one (completed, never disposed) on the thread that opened them, and SQLite's
+                // Open would enlist in it or throw.
+                using (new TransactionScope(TransactionScopeOption.Suppress))
+                    c.Open();
                 Run(c, "CREATE TABLE IF NOT EXISTS MSysPassword (Pwd TEXT)", false);
                 string strStored = Convert.ToString(Run(c, "SELECT Pwd FROM MSysPassword", true));
                 // A database without a password opens with any password, as in Jet.
