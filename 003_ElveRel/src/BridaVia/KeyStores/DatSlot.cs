@@ -90,27 +90,7 @@ namespace BridaVia.KeyStores
                 if (!loggedIn)
                     throw new DsInvalidOperationException("not logged in");
                 for (int i = 0; i < bagsLength; i++)
-                {
-                    DerEncoder ssd = new DerEncoder();
-                    byte[] salt = new byte[16];
-                    algs.generateRandom(salt);
-                    PasswordBasedAlg valg = algs.getPasswordBasedAlg(cachedPsw,
-                            "1.2.840.113549.1.5.13", salt, 1000,
-                            "1.2.804.2.1.1.1.1.1.2", "1.2.804.2.1.1.1.1.1.1.3");
-                    ssd.SeqBegin();
-                    ssd.SeqBegin();
-                    ssd.addOid(valg.getOid());
-                    ssd.addDerParams(valg.getParams());
-                    ssd.SeqEnd();
-                    ContentEncryptionAlg enc = valg.getEncryptor();
-                    if (enc == null) throw new DsAlgorithmException();
-                    Byte[] ench = new byte[pkcs8keys[i].Length + 64];
-                    Int32 x = enc.encryptFinal(pkcs8keys[i], 0, pkcs8keys[i].Length, ench, 0);
-                    Array.Resize(ref ench, x);
-                    ssd.addOctets(ench);
-                    ssd.SeqEnd();
-                    encryptedKeys[i] = ssd.getEncoded();
-                }
+                    encryptedKeys[i] = Zs2Slot.encryptPkcs5(algs, cachedPsw, pkcs8keys[i]);
                 modified = false;
             }
             if (empty) throw new DsInvalidOperationException("empty slot");
@@ -141,15 +121,8 @@ namespace BridaVia.KeyStores
             byte[][] keys = new byte[bagsLength][];
             for (int i = 0; i < bagsLength; i++)
             {
-                string oid = KeyStoreSupport.TryGetElementOid(encryptedKeys[i], "SSD");
-                byte[] prms = KeyStoreSupport.TryGetElementBuf(encryptedKeys[i], "SSds");
-                ContentEncryptionAlg valg = algs.getPasswordBasedAlg(password, oid, prms).getEncryptor();
-                if (valg == null) throw new DsAlgorithmException();
-                byte[] decryptedKey = KeyStoreSupport.TryGetElementBuf(encryptedKeys[i], "SsQ");
-                int decLen;
-                valg.decryptFinal(decryptedKey, 0, decryptedKey.Length, out decLen);
-                Array.Resize(ref decryptedKey, decLen);
-                if (decLen == 0 || decryptedKey[0] != 0x30 || Ddec.DerGetTotalSize(decryptedKey) != decryptedKey.Length
+                byte[] decryptedKey = Zs2Slot.decryptPkcs5(algs, password, encryptedKeys[i]);
+                if (decryptedKey.Length == 0 || decryptedKey[0] != 0x30 || Ddec.DerGetTotalSize(decryptedKey) != decryptedKey.Length
                         || KeyStoreSupport.TryGetElementBuf(decryptedKey, "SiSdx") == null)
                 {
                     Array.Clear(decryptedKey, 0, decryptedKey.Length);

@@ -101,7 +101,7 @@ namespace BridaVia.KeyStores
             return res;
         }
 
-        private byte[] DerGetBytes(byte[] der, string tpl)
+        private static byte[] DerGetBytes(byte[] der, string tpl)
         {
             byte[] res;
             Ddec.DerGetElementBuf(der, tpl, out res);
@@ -151,6 +151,50 @@ namespace BridaVia.KeyStores
         }
 
         /// <summary>
+        /// <p>Encrypts the key by PBES2 (PBKDF2 with HMAC GOST 34.311, GOST 28147 CFB) under the
+        /// password into a DER EncryptedPrivateKeyInfo</p>.
+        /// </summary>
+        internal static byte[] encryptPkcs5(CryptoAlgorithmFactory algs, String password, byte[] key)
+        {
+            DerEncoder ssd = new DerEncoder();
+            byte[] salt = new byte[16];
+            algs.generateRandom(salt);
+            PasswordBasedAlg valg = algs.getPasswordBasedAlg(password,
+                    "1.2.840.113549.1.5.13", salt, 1000,
+                    "1.2.804.2.1.1.1.1.1.2", "1.2.804.2.1.1.1.1.1.1.3");
+            ssd.SeqBegin();
+            ssd.SeqBegin();
+            ssd.addOid(valg.getOid());
+            ssd.addDerParams(valg.getParams());
+            ssd.SeqEnd();
+            ContentEncryptionAlg enc = valg.getEncryptor();
+            if (enc == null) throw new DsAlgorithmException();
+            Byte[] ench = new byte[key.Length + 64];
+            Int32 x = enc.encryptFinal(key, 0, key.Length, ench, 0);
+            Array.Resize(ref ench, x);
+            ssd.addOctets(ench);
+            ssd.SeqEnd();
+            return ssd.getEncoded();
+        }
+
+        /// <summary>
+        /// <p>Decrypts a DER EncryptedPrivateKeyInfo (PBES2) with the password; a wrong password gives
+        /// bytes that are no PKCS#8 key</p>.
+        /// </summary>
+        internal static byte[] decryptPkcs5(CryptoAlgorithmFactory algs, String password, byte[] encryptedKey)
+        {
+            string oid = KeyStoreSupport.TryGetElementOid(encryptedKey, "SSD");
+            byte[] salt = DerGetBytes(encryptedKey, "SSds");
+            ContentEncryptionAlg valg = algs.getPasswordBasedAlg(password, oid, salt).getEncryptor();
+            if (valg == null) throw new DsAlgorithmException();
+            byte[] encData = DerGetBytes(encryptedKey, "SsQ");
+            int decLen;
+            valg.decryptFinal(encData, 0, encData.Length, out decLen);
+            Array.Resize(ref encData, decLen);
+            return encData;
+        }
+
+        /// <summary>
         /// <p>Returns output byte representation of this slot contents as array</p>.
         /// 
         /// <p>Note that user MUST be logged in to GET ENCODED SLOT</p>.
@@ -165,25 +209,7 @@ namespace BridaVia.KeyStores
                     throw new DsInvalidOperationException("not logged in");
                 if (pkcs5format)
                 {
-                    DerEncoder ssd = new DerEncoder();
-                    byte[] salt = new byte[16];
-                    algs.generateRandom(salt);
-                    PasswordBasedAlg valg = algs.getPasswordBasedAlg(cachedPsw,
-                            "1.2.840.113549.1.5.13", salt, 1000,
-                            "1.2.804.2.1.1.1.1.1.2", "1.2.804.2.1.1.1.1.1.1.3");
-                    ssd.SeqBegin();
-                    ssd.SeqBegin();
-                    ssd.addOid(valg.getOid());
-                    ssd.addDerParams(valg.getParams());
-                    ssd.SeqEnd();
-                    ContentEncryptionAlg enc = valg.getEncryptor();
-                    if (enc == null) throw new DsAlgorithmException();
-                    Byte[] ench = new byte[decryptedKey.Length + 64];
-                    Int32 x = enc.encryptFinal(decryptedKey, 0, decryptedKey.Length, ench, 0);
-                    Array.Resize(ref ench, x);
-                    ssd.addOctets(ench);
-                    ssd.SeqEnd();
-                    encryptedKey = ssd.getEncoded();
+                    encryptedKey = encryptPkcs5(algs, cachedPsw, decryptedKey);
                 }
                 else
                 {
@@ -240,15 +266,7 @@ namespace BridaVia.KeyStores
             }
             if (pkcs5format)
             {
-                string oid = KeyStoreSupport.TryGetElementOid(encryptedKey, "SSD");
-                byte[] salt = DerGetBytes(encryptedKey, "SSds");
-                ContentEncryptionAlg valg = algs.getPasswordBasedAlg(password, oid, salt).getEncryptor();
-                if (valg == null) throw new DsAlgorithmException();
-                byte[] encData = DerGetBytes(encryptedKey, "SsQ");
-                int decLen;
-                valg.decryptFinal(encData, 0, encData.Length, out decLen);
-                Array.Resize(ref encData, decLen);
-                decryptedKey = encData;
+                decryptedKey = decryptPkcs5(algs, password, encryptedKey);
                 if (decryptedKey[0] != 0x30 || Ddec.DerGetTotalSize(decryptedKey) != decryptedKey.Length
                         || DerGetBytes(decryptedKey, "SiSdx") == null)
                     return false;
