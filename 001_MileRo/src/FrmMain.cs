@@ -31,12 +31,14 @@ namespace MileRo
         {
             DataView dv = new DataView(CDataServiceLayer.Instance.Data.tblGuaranteeRequest);
             DataRowView drv = dv.AddNew();
+            // the form's Cancel keeps the row as it was before the dialog, so the row stands in the table first
+            drv.EndEdit();
             using (Guarantee.FrmGuarantRequest frm = new Guarantee.FrmGuarantRequest(drv))
             {
                 if (frm.ShowDialog(this) == DialogResult.OK)
                     drv.EndEdit();
                 else
-                    drv.CancelEdit();
+                    drv.Delete();
             }
         }
 

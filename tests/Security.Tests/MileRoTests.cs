@@ -214,48 +214,69 @@ namespace Security.Tests
             }
         }
 
+        /// <summary>Runs the main window's handler while a timer works in the dialog that it opens; what the dialog throws is kept, as the program's start logs it.</summary>
+        private static List<Exception> CallWithDialog(Form frmMain, string strHandler, Action<FrmGuarantRequest> work)
+        {
+            List<Exception> errors = new List<Exception>();
+            System.Threading.ThreadExceptionEventHandler onError = (s, e) => errors.Add(e.Exception);
+            Application.ThreadException += onError;
+            using (Timer timer = new Timer { Interval = 300 })
+            {
+                timer.Tick += delegate
+                {
+                    FrmGuarantRequest frm = Application.OpenForms.OfType<FrmGuarantRequest>().FirstOrDefault();
+                    if (frm == null) return;
+                    timer.Stop();
+                    work(frm);
+                };
+                timer.Start();
+                try { Call(frmMain, strHandler); }
+                finally { Application.ThreadException -= onError; }
+            }
+            return errors;
+        }
+
         [Fact]
-        public void GuaranteeRequest_IsPrefilled_KeptByOk_AndCancelDropsEdits()
+        public void GuaranteeRequest_FromTheMainWindow_IsPrefilled_KeptByOk_AndCancelLeavesNoRow()
         {
             CClientData.ClientID = 7;
             CClientData.BrokerID = "BR7";
             CClientData.Edrpou = "77777777";
             CClientData.IsMemberBank = true;
-            DataSetRFS ds = new DataSetRFS();
-            DataRowView drv = new DataView(ds.tblGuaranteeRequest).AddNew();
-            using (FrmGuarantRequest frm = new FrmGuarantRequest(drv))
+            DataTable tbl = CDataServiceLayer.Instance.Data.tblGuaranteeRequest;
+            tbl.Clear();
+            using (FrmMain main = new FrmMain())
             {
-                frm.Show();
-                Assert.Equal(-1, drv["GuaranteeID"]);
-                Assert.Equal(7, drv["ClientID"]);
-                Assert.Equal("77777777", drv["Edrpou"]);
-                Assert.Equal(true, drv["IsBank"]);
-                Assert.Equal(DateTime.Today, drv["DateTrade"]);
-                Assert.Equal(0m, drv["GuarantSum"]);
+                main.Show();
+                Assert.Empty(CallWithDialog(main, "btnGuarantRequest_Click", frm =>
+                {
+                    Field<TextBox>(frm, "txtGuarantSum").Text = "5";
+                    Field<Button>(frm, "btnCancel").PerformClick();
+                }));
+                Assert.Equal(0, tbl.Rows.Count);
 
-                // the bank picker's MFO, a blocked account, a sum: its words are written when the sum box is left
-                drv["MFOBlockAcc"] = "300002";
-                Field<Binding>(frm, "bindMFOBlockAcc").ReadValue();
-                Field<TextBox>(frm, "txtBlockAcc").Text = "26002000000002";
-                Field<TextBox>(frm, "txtGuarantSum").Text = (1250.07).ToString();
-                Call(frm, "txtGuarantSum_Leave");
-                Assert.Equal(frm.CurrencyToStr(1250.07), drv["GuarantSumLetter"]);
-                frm.ValidateChildren();
-                Call(frm, "btnOk_Click");
-                Assert.Equal(DialogResult.OK, frm.DialogResult);
+                Assert.Empty(CallWithDialog(main, "btnGuarantRequest_Click", frm =>
+                {
+                    // the bank picker's MFO, a blocked account, a sum: its words are written when the sum box is left
+                    Field<DataRowView>(frm, "drvRequest")["MFOBlockAcc"] = "300002";
+                    Field<Binding>(frm, "bindMFOBlockAcc").ReadValue();
+                    Field<TextBox>(frm, "txtBlockAcc").Text = "26002000000002";
+                    Field<TextBox>(frm, "txtGuarantSum").Text = (1250.07).ToString();
+                    Call(frm, "txtGuarantSum_Leave");
+                    frm.ValidateChildren();
+                    Field<Button>(frm, "btnOk").PerformClick();
+                }));
             }
-            drv.EndEdit();
-            DataRow row = ds.tblGuaranteeRequest.Rows.Cast<DataRow>().Single();
+            DataRow row = tbl.Rows.Cast<DataRow>().Single();
+            Assert.Equal(-1, row["GuaranteeID"]);
+            Assert.Equal(7, row["ClientID"]);
+            Assert.Equal("77777777", row["Edrpou"]);
+            Assert.Equal(true, row["IsBank"]);
+            Assert.Equal(DateTime.Today, row["DateTrade"]);
             Assert.Equal("26002000000002", row["BlockAcc"]);
             Assert.Equal(1250.07m, row["GuarantSum"]);
-
-            using (FrmGuarantRequest frm = new FrmGuarantRequest(ds.tblGuaranteeRequest.DefaultView[0]))
-            {
-                frm.Show();
-                Field<TextBox>(frm, "txtGuarantSum").Text = "5";
-                Call(frm, "btnCancel_Click");
-            }
-            Assert.Equal(1250.07m, row["GuarantSum"]);
+            Assert.Equal(new FrmGuarantRequest(null).CurrencyToStr(1250.07), row["GuarantSumLetter"]);
+            tbl.Clear();
         }
 
         [Fact]
