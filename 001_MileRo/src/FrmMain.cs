@@ -50,6 +50,12 @@ namespace MileRo
                 MessageBox.Show(this, "Виписку не отримано.", this.Text);
                 return;
             }
+            // ЄДРПОУ клієнта (ім'я файлу) відомий лише після обміну групою "Власні дані"
+            if (String.IsNullOrEmpty(CClientData.Edrpou))
+            {
+                MessageBox.Show(this, "Власні дані не отримано.", this.Text);
+                return;
+            }
             string strResult = Import.cImportAllTo1C.CreateDbf(tblExtracts, CClientData.Edrpou,
                 String.Format("{0}_{1:yyyyMMdd}", CClientData.Edrpou, DateTime.Today));
             MessageBox.Show(this, strResult, this.Text);

@@ -120,13 +120,14 @@ namespace System.Data.OleDb
         }
 
         // Values as dBASE keeps them: text left-aligned, dates as yyyyMMdd, numbers right-aligned;
-        // an empty value stays blank.
+        // an empty value stays blank. The DOS Cyrillic code page has no Ukrainian і/І: they are
+        // written as the Latin i/I.
         private static byte[] Format(char cType, int nLength, int nDecimals, object value, Encoding enc)
         {
             if (value == null || value == DBNull.Value)
                 return new byte[0];
             if (cType == 'C')
-                return enc.GetBytes(Convert.ToString(value, CultureInfo.InvariantCulture));
+                return enc.GetBytes(Convert.ToString(value, CultureInfo.InvariantCulture).Replace('і', 'i').Replace('І', 'I'));
             if (cType == 'D')
                 return Encoding.ASCII.GetBytes(Convert.ToDateTime(value).ToString("yyyyMMdd", CultureInfo.InvariantCulture));
             string strNumber = Convert.ToDecimal(value, CultureInfo.InvariantCulture).ToString("F" + nDecimals, CultureInfo.InvariantCulture);

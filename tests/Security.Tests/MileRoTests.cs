@@ -199,19 +199,26 @@ namespace Security.Tests
             return (T)frm.GetType().GetField(strName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(frm);
         }
 
-        /// <summary>Runs the handler while a timer closes the message box it shows.</summary>
-        private static void CallClosingMessageBox(Form frm, string strHandler)
+        /// <summary>Runs the handler while a timer closes the message boxes it shows; returns their texts (Mono's message box keeps its text in msgbox_text).</summary>
+        private static List<string> CallClosingMessageBox(Form frm, string strHandler)
         {
+            List<string> texts = new List<string>();
             using (Timer timer = new Timer { Interval = 300 })
             {
                 timer.Tick += delegate
                 {
                     foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                        if (f != frm) f.Close();
+                        if (f != frm)
+                        {
+                            FieldInfo fi = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
+                            if (fi != null) texts.Add((string)fi.GetValue(f));
+                            f.Close();
+                        }
                 };
                 timer.Start();
                 Call(frm, strHandler);
             }
+            return texts;
         }
 
         /// <summary>Runs the main window's handler while a timer works in the dialog that it opens; what the dialog throws is kept, as the program's start logs it.</summary>
@@ -301,23 +308,39 @@ namespace Security.Tests
         }
 
         [Fact]
-        public void ExportTo1C_WritesTheExtractRows_OrReturnsTheError()
+        public void ExportTo1C_FromTheMainWindow_WritesTheExtractRows_OrSaysWhatIsMissing()
         {
             string strDir = Path.Combine(Path.GetTempPath(), "dbf" + Guid.NewGuid().ToString("N"));
             MileRo.Properties.Settings.Default["DbfPath"] = strDir;
-            CClientData.CllientName = "Client";
-            CClientData.Edrpou = "12345678";
+            CClientData.CllientName = "Платіжна організація";
+            CClientData.Edrpou = "";
             DataTable tbl = new DataTable("tblExtracts");
             for (int i = 0; i < 16; i++) tbl.Columns.Add("c" + i, i == 6 ? typeof(DateTime) : i == 8 || i == 9 ? typeof(decimal) : typeof(string));
             tbl.Rows.Add("1", null, "26001000000001", "R-1", "101", "1", new DateTime(2026, 12, 1), "UAH", 1250.07m, 0m, "26009000000009", "300003", "Bank", "11111111", "Seller", "Payment for services");
             tbl.Rows.Add("1", null, "26001000000001", "R-1", "7", "2", new DateTime(2026, 12, 1), "UAH", 0m, 5000m, "26003000000003", "300002", "Bank", "87654321", "Buyer", "Refund");
-
-            string strResult = cImportAllTo1C.CreateDbf(tbl, CClientData.Edrpou, "extract");
-            Assert.Equal(Path.Combine(strDir, "extract.dbf"), strResult);
+            DataSet data = CDataServiceLayer.Instance.Data;
+            if (data.Tables.Contains("tblExtracts")) data.Tables.Remove("tblExtracts");
+            data.Tables.Add(tbl);
+            string strResult = Path.Combine(strDir, String.Format("12345678_{0:yyyyMMdd}.dbf", DateTime.Today));
+            try
+            {
+                using (FrmMain main = new FrmMain())
+                {
+                    main.Show();
+                    // the client's ЄДРПОУ comes with the own-data group only
+                    Assert.Equal(new[] { "Власні дані не отримано." }, CallClosingMessageBox(main, "btnExportTo1C_Click"));
+                    CClientData.Edrpou = "12345678";
+                    Assert.Equal(new[] { strResult }, CallClosingMessageBox(main, "btnExportTo1C_Click"));
+                }
+            }
+            finally
+            {
+                data.Tables.Remove(tbl);
+            }
             byte[] dbf = File.ReadAllBytes(strResult);
             Assert.Equal(2, BitConverter.ToInt32(dbf, 4));
-            string strRecords = Encoding.ASCII.GetString(dbf, BitConverter.ToInt16(dbf, 8), dbf.Length - BitConverter.ToInt16(dbf, 8));
-            Assert.Matches("26001000000001.*Payment for services.*26001000000001.*Refund", strRecords);
+            string strRecords = Encoding.GetEncoding(866).GetString(dbf, BitConverter.ToInt16(dbf, 8), dbf.Length - BitConverter.ToInt16(dbf, 8));
+            Assert.Matches("Платiжна органiзацiя.*26001000000001.*Payment for services.*26001000000001.*Refund", strRecords);
 
             Directory.Delete(strDir, true);
             File.WriteAllText(strDir, "");
