@@ -42,7 +42,7 @@ namespace ElveRel
 
         private static bool IsSigningCert(X509Certificate2 cert)
         {
-            if (!cert.HasPrivateKey || !cert.SignatureAlgorithm.Value.Equals(DSTU4145_OID))
+            if (!cert.HasPrivateKey || !cert.PublicKey.Oid.Value.Equals(DSTU4145_OID))
                 return false;
             foreach (X509Extension ext in cert.Extensions)
             {
@@ -52,9 +52,26 @@ namespace ElveRel
             return false;
         }
 
+        /// <summary>
+        /// Носій - сертифікат сховища з тим самим відбитком: лише він має закритий ключ
+        /// </summary>
         public static bool Init(X509Certificate2 cert, string pin, out string strError)
         {
             strError = string.Empty;
+            if (cert != null)
+            {
+                X509Store store = new X509Store(StoreName.My);
+                store.Open(OpenFlags.OpenExistingOnly);
+                try
+                {
+                    X509Certificate2Collection found = store.Certificates.Find(X509FindType.FindByThumbprint, cert.Thumbprint, false);
+                    cert = found.Count > 0 ? found[0] : null;
+                }
+                finally
+                {
+                    store.Close();
+                }
+            }
             if (cert == null || !IsSigningCert(cert))
             {
                 strError = "Сертифікат не має закритого ключа ДСТУ 4145-2002 для підпису";
