@@ -28,6 +28,7 @@ namespace Security.Tests
             this.fx = fx;
             TcpListener l = new TcpListener(IPAddress.Loopback, 0);
             l.Start();
+            CTimeStamp.TSP_SERVER_IP = "127.0.0.1";
             CTimeStamp.TSP_SERVER_PORT = ((IPEndPoint)l.LocalEndpoint).Port;
             l.Stop();
             server.Start(CTimeStamp.TSP_SERVER_PORT);

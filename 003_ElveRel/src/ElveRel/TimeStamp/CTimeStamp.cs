@@ -9,7 +9,7 @@ namespace ElveRel.TimeStamp
         
         public static string TSP_HASH_ID = "1.2.804.2.1.1.1.1.2.1";
         
-        public static string TSP_SERVER_IP = "127.0.0.1";
+        public static string TSP_SERVER_IP = "192.168.1.74";
         public static int TSP_SERVER_PORT = 43221;
 
         public static string HTTP_PROXY = null;
