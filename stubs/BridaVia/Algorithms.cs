@@ -138,12 +138,6 @@ namespace BridaVia.Algorithms
 
         internal string Oid { get { return oid; } }
 
-        /// <summary>The parameters as written in an AlgorithmIdentifier.</summary>
-        internal Asn1Encodable Params
-        {
-            get { return new DerSequence(new DerOctetString(iv), new DerOctetString(dke ?? Dstu.DefaultDke)); }
-        }
-
         private bool IsAes { get { return oid != Dstu.OID_GOST28147_CFB && oid != Dstu.OID_GOST28147_GAMMA; } }
 
         private void Gost(byte[] data, int offset, int length, bool encrypt)

@@ -1,7 +1,6 @@
 // Stand-in for the outside BridaVia library: the Ukrainian algorithms (DSTU 4145, GOST 34.311, GOST 28147)
 // composed from the BouncyCastle primitives, shared by the classes of this assembly.
 using System;
-using System.Text;
 using Org.BouncyCastle.Asn1;
 using Org.BouncyCastle.Asn1.UA;
 using Org.BouncyCastle.Asn1.X509;
@@ -232,13 +231,6 @@ namespace BridaVia
             byte[] r = (byte[])b.Clone();
             for (int i = 0; i + 3 < r.Length; i += 4) Array.Reverse(r, i, 4);
             return r;
-        }
-
-        public static string Hex(byte[] b)
-        {
-            StringBuilder sb = new StringBuilder();
-            foreach (byte x in b) sb.Append(x.ToString("X2"));
-            return sb.ToString();
         }
     }
 }

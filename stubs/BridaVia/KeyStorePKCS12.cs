@@ -36,17 +36,14 @@ namespace BridaVia.KeyStores
         private static readonly DerObjectIdentifier LocalKeyId = PkcsObjectIdentifiers.Pkcs9AtLocalKeyID;
 
         private readonly CryptoAlgorithmFactory algs;
-        private readonly string fileName;
         private readonly string description = "default";
         private Pfx pfx;
         private List<Item> certs = new List<Item>();
         private List<Item> keys = new List<Item>();
         private readonly List<Org.BouncyCastle.Asn1.Pkcs.EncryptedData> sealedParts = new List<Org.BouncyCastle.Asn1.Pkcs.EncryptedData>();
-        private bool loggedIn;
 
         public KeyStorePKCS12(string fileName, CryptoAlgorithmFactory algs) : this(File.ReadAllBytes(fileName), algs)
         {
-            this.fileName = fileName;
             description = Path.GetFileNameWithoutExtension(fileName);
         }
 
@@ -148,14 +145,6 @@ namespace BridaVia.KeyStores
 
         public override int[] enumSlots(bool rescan) { return new int[] { 0 }; }
 
-        public override string[] enumLabels(int slot)
-        {
-            ensureSlot(slot);
-            List<string> ls = new List<string>();
-            for (int i = 0; i < keys.Count; i++) ls.Add(keys[i].label ?? "##" + i);
-            return ls.ToArray();
-        }
-
         public override SlotInfo getSlotInfo(int slot)
         {
             ensureSlot(slot);
@@ -172,23 +161,9 @@ namespace BridaVia.KeyStores
             return info;
         }
 
-        public override int findSlot(string idString)
-        {
-            if (string.IsNullOrEmpty(idString)) return 0;
-            if (idString[0] == '@' ? description.StartsWith(idString.Substring(1), StringComparison.CurrentCultureIgnoreCase)
-                : description.Equals(idString, StringComparison.CurrentCultureIgnoreCase)) return 0;
-            throw new KeyStoreNotFoundException();
-        }
-
         public override int findSlot(Certificate cert)
         {
             if (KeyFor(cert) >= 0 || certs.Exists(c => c.cert.isEqualTo(cert))) return 0;
-            throw new KeyStoreNotFoundException();
-        }
-
-        public override int findSlot(byte[] derCertIdentifier)
-        {
-            if (CertById(derCertIdentifier) != null) return 0;
             throw new KeyStoreNotFoundException();
         }
 
@@ -226,13 +201,6 @@ namespace BridaVia.KeyStores
                 logout(slot);
                 throw new KeyStoreInvalidPasswordException();
             }
-            loggedIn = true;
-        }
-
-        public override bool isLoggedIn(int slot)
-        {
-            ensureSlot(slot);
-            return loggedIn;
         }
 
         public override void logout(int slot)
@@ -244,17 +212,6 @@ namespace BridaVia.KeyStores
                     Array.Clear(k.pkcs8, 0, k.pkcs8.Length);
                     k.pkcs8 = null;
                 }
-            loggedIn = false;
-        }
-
-        /// <summary>Writes the container again under the new password (back to its file when it came from one).</summary>
-        public override void changePassword(int slot, string oldPassword, string newPassword)
-        {
-            login(slot, oldPassword);
-            byte[] blob = Encode(newPassword, keys, certs, algs);
-            pfx = Pfx.GetInstance(Asn1Object.FromByteArray(blob));
-            if (fileName != null) File.WriteAllBytes(fileName, blob);
-            logout(slot);
         }
 
         private int KeyFor(Certificate cert)
@@ -267,12 +224,6 @@ namespace BridaVia.KeyStores
             }
             byte[] pub = cert.getPublicKey();
             return keys.FindIndex(k => k.publicKey != null && Org.BouncyCastle.Utilities.Arrays.AreEqual(k.publicKey, pub));
-        }
-
-        private Certificate CertById(byte[] derCertIdentifier)
-        {
-            Item ci = certs.Find(c => c.cert.isMyIdentifier(derCertIdentifier));
-            return ci == null ? null : ci.cert;
         }
 
         private PrivateKey MakeKey(int ix)
@@ -288,21 +239,6 @@ namespace BridaVia.KeyStores
         {
             ensureSlot(slot);
             return MakeKey(KeyFor(cert));
-        }
-
-        public override PrivateKey getPrivateKey(int slot, byte[] derCertIdentifier)
-        {
-            ensureSlot(slot);
-            Certificate cert = CertById(derCertIdentifier);
-            if (cert == null) throw new KeyStoreNotFoundException();
-            return MakeKey(KeyFor(cert));
-        }
-
-        public override PrivateKey getPrivateKey(int slot, string label)
-        {
-            ensureSlot(slot);
-            string[] labels = enumLabels(slot);
-            return MakeKey(Array.IndexOf(labels, label));
         }
 
         public override Certificate[] getCertificates(int nslot, bool withKeyOnly, uint usageFlags, string algOidPrefix)
@@ -321,19 +257,6 @@ namespace BridaVia.KeyStores
                 res.Add(it.cert);
             }
             return res.ToArray();
-        }
-
-        public override Certificate[] getCertificateChain(Certificate cert)
-        {
-            List<Certificate> chain = new List<Certificate>();
-            while (!cert.isSelfSigned() && chain.Count < 16)
-            {
-                Item issuer = certs.Find(c => c.cert.isSignerOf(cert));
-                if (issuer == null) break;
-                cert = issuer.cert;
-                chain.Add(cert);
-            }
-            return chain.ToArray();
         }
 
         private static Asn1Set Attrs(Item it)

@@ -72,9 +72,7 @@ namespace BridaVia.PrivateKeys
     /// <summary>A token driver module. No token device is present here: no slots, and every slot is unknown.</summary>
     public class Pkcs11Module
     {
-        private readonly string libraryPath;
-
-        public Pkcs11Module(string libraryPath) { this.libraryPath = libraryPath; }
+        public Pkcs11Module(string libraryPath) { }
 
         public CK_SLOT_INFO getSlotInfo(uint slotId) { throw new Pkcs11Exception(PKCS11Constants.ERR_DATA_NOT_FOUND); }
 

@@ -28,11 +28,8 @@ namespace MileRo.DataService
         /// </summary>
         private static string strRM = string.Empty;
 
-        private readonly Form owner;
-
         public LoginClient(Form owner)
         {
-            this.owner = owner;
         }
 
         /// <summary>

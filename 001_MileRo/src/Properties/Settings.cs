@@ -25,8 +25,7 @@ namespace MileRo.Properties
         }
 
         /// <summary>
-        /// Каталог файлових ключів та сертифікатів (спочатку - каталог keys, куди заглушка сервера РФС
-        /// записує демонстраційний ключ)
+        /// Каталог файлових ключів та сертифікатів програми (спочатку - каталог keys поточного каталогу)
         /// </summary>
         [UserScopedSetting, DefaultSettingValue("keys")]
         public string PFXFolderPath
