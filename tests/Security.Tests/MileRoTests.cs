@@ -199,7 +199,7 @@ namespace Security.Tests
             return (T)frm.GetType().GetField(strName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(frm);
         }
 
-        /// <summary>Runs the handler while a timer closes the message boxes it shows; returns their texts (Mono's message box keeps its text in msgbox_text).</summary>
+        /// <summary>Runs the handler while a timer closes the message boxes it shows over the form; returns their texts (Mono's message box keeps its text in msgbox_text).</summary>
         private static List<string> CallClosingMessageBox(Form frm, string strHandler)
         {
             List<string> texts = new List<string>();
@@ -208,7 +208,7 @@ namespace Security.Tests
                 timer.Tick += delegate
                 {
                     foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                        if (f != frm)
+                        if (f.Owner == frm)
                         {
                             FieldInfo fi = f.GetType().GetField("msgbox_text", BindingFlags.Instance | BindingFlags.NonPublic);
                             if (fi != null) texts.Add((string)fi.GetValue(f));
