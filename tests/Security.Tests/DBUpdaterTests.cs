@@ -61,7 +61,7 @@ namespace Security.Tests
         public void UpdateRunsNewerPackageOnce()
         {
             CMDBUpdater upd = new CMDBUpdater(NewFolder("1.1.0",
-                "CREATE TABLE tblClients ([ID] INTEGER, [Name] TEXT(100))\r\nGO\r\n" + string.Format(strUpdateVersion, "1.1.0")));
+                "CREATE TABLE tblClients ([ID] INTEGER, [Name] TEXT(100), [CATEGORY] TEXT(10))\r\nGO\r\n" + string.Format(strUpdateVersion, "1.1.0")));
             List<string> lstLog = new List<string>();
             upd.evtMsg += lstLog.Add;
             string strMsg;

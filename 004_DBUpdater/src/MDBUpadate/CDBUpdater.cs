@@ -3,6 +3,7 @@ using System.Data;
 using System.IO;
 using System.Data.OleDb;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Windows.Forms;
 
 namespace DBUpdater.MDBUpadate
@@ -31,8 +32,8 @@ namespace DBUpdater.MDBUpadate
         public MessageDelefate evtMsg;
 
         /// <summary>
-        /// Splitting is plain, case-sensitive substring matching, so "GO" splits a script wherever
-        /// it appears, not only on a line of its own.
+        /// Splitting is case-sensitive and takes "GO" only on a line of its own, so a word that
+        /// holds it (CATEGORY) stays whole.
         /// </summary>
         private string[] strSeparators = { "GO" };
 
@@ -185,7 +186,7 @@ namespace DBUpdater.MDBUpadate
                 using (StreamReader sr = new StreamReader(strPath))
                 {
                     
-                    string[] strsCmdSql = sr.ReadToEnd().Split(strSeparators, StringSplitOptions.RemoveEmptyEntries);
+                    string[] strsCmdSql = Array.FindAll(Regex.Split(sr.ReadToEnd(), @"^\s*" + strSeparators[0] + @"\s*$", RegexOptions.Multiline), s => s.Length > 0);
 
                     if (strsCmdSql == null || strsCmdSql.Length == 0)
                     {
@@ -198,7 +199,7 @@ namespace DBUpdater.MDBUpadate
                     {
                         string strInnerMsg = string.Empty;
                         // Chunks of only whitespace, e.g. the line break after a trailing GO,
-                        // survive RemoveEmptyEntries and are skipped here.
+                        // survive the empty-chunk filter and are skipped here.
                         if (strCmd.Trim().Length > 0 &&             // is there real sql-command
                                  !ExecUpdate(strCmd, out strInnerMsg)) // exec sql-command
                         {
@@ -484,6 +485,10 @@ namespace DBUpdater.MDBUpadate
 
             catch (OleDbException ex)
             {
+                // The database opened with the configured password, so an old password that does
+                // not match means that password is set already.
+                if (ex.ErrorCode == (int)OleDbPwdErrorCode.DbOpenErrorPwd)
+                    return true;
                 strMsg = ex.Message;
                 if (evtMsg != null)
                     evtMsg(strMsg);
