@@ -73,7 +73,7 @@ namespace RFSSerializator
 
         /// <summary>
         /// Returns null and fills strExMsg when input is null or truncated; ReadBytes returns fewer
-        /// bytes on a short stream without throwing.
+        /// bytes on a short stream without throwing, so the last signature's length is checked.
         /// </summary>
         public static RFSSendDocRequest Deserialize(byte[] rawData, out string strExMsg)
         {
@@ -103,6 +103,8 @@ namespace RFSSerializator
                         retVal.strSignArmID2 = rd.ReadString();     // len
                         nLen = rd.ReadInt32();
                         retVal.rawSign2 = rd.ReadBytes(nLen);
+                        if (retVal.rawSign2.Length != nLen)
+                            throw new EndOfStreamException();
                         rd.Close();
                         str.Close();
                     }
