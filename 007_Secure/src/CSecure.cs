@@ -20,6 +20,31 @@ namespace Secure
 
         public static event ProcessErrorDelegate evtProcessError = null;
 
+        /// <summary>
+        /// Binds only the types that a message carries: the contract's data classes, DataTable (with the Version it
+        /// writes) and lists of them; any other type in a received message stops its deserialisation.
+        /// </summary>
+        private sealed class MsgBinder : System.Runtime.Serialization.SerializationBinder
+        {
+            public override Type BindToType(string assemblyName, string typeName)
+            {
+                Type type = Type.GetType(typeName + ", " + assemblyName);
+                if (type == null || !IsMsgType(type))
+                    throw new System.Runtime.Serialization.SerializationException("Type " + typeName + " is not allowed in a message.");
+                return type;
+            }
+
+            private static bool IsMsgType(Type type)
+            {
+                if (type.IsArray)
+                    return IsMsgType(type.GetElementType());
+                if (type.IsGenericType)
+                    return type.GetGenericTypeDefinition() == typeof(System.Collections.Generic.List<>) && IsMsgType(type.GetGenericArguments()[0]);
+                return type.IsPrimitive || type == typeof(string) || type == typeof(decimal) || type == typeof(DateTime)
+                    || type == typeof(System.Data.DataTable) || type == typeof(Version) || type.Assembly.GetName().Name == "IRFSContracts";
+            }
+        }
+
         public static TokenCommon.TokenMediaType tMediaType = TokenCommon.TokenMediaType.eNOTDEFINED;
 
         /// <summary>
@@ -498,7 +523,8 @@ namespace Secure
                 using (System.IO.Compression.GZipStream stream = new System.IO.Compression.GZipStream(new System.IO.MemoryStream(rawCompress), System.IO.Compression.CompressionMode.Decompress, false))
                 {
                     System.Runtime.Serialization.Formatters.Binary.BinaryFormatter formatter = new System.Runtime.Serialization.Formatters.Binary.BinaryFormatter();
-                    //binary deserialise
+                    //binary deserialise, only the types a message carries
+                    formatter.Binder = new MsgBinder();
                     objResult = formatter.Deserialize(stream);
                     //close gzip stream
                     stream.Close();

@@ -44,6 +44,10 @@ namespace Security.Tests
             object objWrong = 1;
             Assert.NotEqual(string.Empty, CatchErrors(() => objWrong = CSecure.ExtractMsg(rawPack, WrongKey)));
             Assert.Null(objWrong);
+            // a type that no message carries is not deserialised
+            objWrong = 1;
+            Assert.Contains("is not allowed", CatchErrors(() => objWrong = CSecure.ExtractMsg(CSecure.PackMsg(new System.Collections.ArrayList(Obj), Key), Key)));
+            Assert.Null(objWrong);
         }
 
         [Fact]
