@@ -177,6 +177,27 @@ namespace Security.Tests
         }
 
         [Theory]
+        [InlineData("dat")]
+        [InlineData("jks")]
+        [InlineData("zs2")]
+        public void BareMaskLoadsTheMatchingFilesOfTheCurrentFolder(string ext)
+        {
+            string name = "keyformats-" + Guid.NewGuid().ToString("N");
+            File.Copy(Path.Combine(folder, "key." + ext), name + "." + ext);
+            try
+            {
+                Type t = typeof(CDevice).Assembly.GetType("BridaVia.KeyStores.KeyStore" + ext.ToUpper());
+                KeyStore store = (KeyStore)Activator.CreateInstance(t, name + "*." + ext, new InternationalAlgFactory());
+                Assert.Single(store.enumSlots(false));
+                Assert.Equal(name, store.getSlotInfo(0).description);
+            }
+            finally
+            {
+                File.Delete(name + "." + ext);
+            }
+        }
+
+        [Theory]
         [InlineData("key.dat")]
         [InlineData("key.zs2")]
         public void ChangedPasswordOpensTheRewrittenContainer(string name)
@@ -186,8 +207,12 @@ namespace Security.Tests
             Assert.Throws<KeyStoreInvalidPasswordException>(() => store.changePassword(0, "87654321", "new-pin-1"));
             store.changePassword(0, Pin, "new-pin-1");
             store.login(0, "new-pin-1");
+            store.getPrivateKey(0, cert);
             store.logout(0);
             store.GetType().GetMethod("updateSlot").Invoke(store, new object[] { 0 });
+            store.login(0, "new-pin-1");
+            Assert.Equal(cert.getPublicKeyInfo(), store.getPrivateKey(0, cert).getPublicKeyInfo());
+            store.logout(0);
 
             CDevice dev = Device(name);
             List<Certificate> lst;

@@ -68,7 +68,7 @@ namespace BridaVia.KeyStores
             // plain name must exist, and only that one file is read.
             bool maskMode = (mask.IndexOfAny(new char[] { '*', '?' }) >= 0);
             if (maskMode)
-                files = Directory.GetFiles(path, mask);
+                files = Directory.GetFiles(path.Length > 0 ? path : ".", mask);
             else if (!File.Exists(files[0]))
                 throw new FileNotFoundException("", files[0]);
 

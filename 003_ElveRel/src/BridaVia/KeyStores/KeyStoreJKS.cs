@@ -76,7 +76,7 @@ namespace BridaVia.KeyStores
             // Unlike DAT, every matched file is passed to JksSlot without a content check. One
             // unreadable file fails the whole constructor.
             if (mask.IndexOfAny(new char[] { '*', '?' }) >= 0)
-                files = Directory.GetFiles(path, mask);
+                files = Directory.GetFiles(path.Length > 0 ? path : ".", mask);
             else if (!File.Exists(files[0]))
                 throw new FileNotFoundException("", files[0]);
 

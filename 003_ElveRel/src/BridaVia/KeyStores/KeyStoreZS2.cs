@@ -44,7 +44,7 @@ namespace BridaVia.KeyStores
 			// A mask containing '*' or '?' loads every matching file, and it may match none,
 			// giving a store with no slots. A plain path must exist.
 			if (mask.IndexOfAny("*?".ToCharArray()) >= 0)
-				filt = Directory.GetFiles(directory, mask);
+				filt = Directory.GetFiles(directory.Length > 0 ? directory : ".", mask);
 			else if (!File.Exists(filt[0]))
 				throw new FileNotFoundException("", filt[0]);
 

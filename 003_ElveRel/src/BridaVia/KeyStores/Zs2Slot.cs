@@ -301,6 +301,7 @@ namespace BridaVia.KeyStores
 			if (modified) getEncoded();
             if (decryptedKey != null) Array.Clear(decryptedKey, 0, decryptedKey.Length);
             if (pkcs8key != null) Array.Clear(pkcs8key, 0, pkcs8key.Length);
+            pkcs8key = null;
             cachedPsw = null;
             loggedIn = false;
         }
