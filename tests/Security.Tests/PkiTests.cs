@@ -37,6 +37,8 @@ namespace Security.Tests
         public void Dispose()
         {
             server.Stop();
+            CTimeStamp.HTTP_PROXY = null;
+            CTimeStamp.HTTP_PROXY_PORT = 0;
             Support.IsUseTSP = false;
             Support.TspServer = null;
         }
@@ -62,6 +64,42 @@ namespace Security.Tests
 
             ts[ts.Length - 1] ^= 1; // the last byte belongs to the token's signature
             Assert.Equal("Timestamp is corrupted", CTimeStamp.VerifyTimeStamp(data, ts).strTsState);
+        }
+
+        [Fact]
+        public void TimeStampGoesThroughTheProxy()
+        {
+            TcpListener l = new TcpListener(IPAddress.Loopback, 0);
+            l.Start();
+            CTimeStamp.HTTP_PROXY = "127.0.0.1";
+            CTimeStamp.HTTP_PROXY_PORT = ((IPEndPoint)l.LocalEndpoint).Port;
+            l.Stop();
+            CTimeStamp.TSP_SERVER_IP = "tsp.invalid"; // a name only the proxy serves
+            HttpListener proxy = new HttpListener();
+            proxy.Prefixes.Add(string.Format("http://*:{0}/", CTimeStamp.HTTP_PROXY_PORT));
+            proxy.Start();
+            System.Threading.Tasks.Task.Run(() =>
+            {
+                HttpListenerContext ctx = proxy.GetContext();
+                byte[] rawReq = new BinaryReader(ctx.Request.InputStream).ReadBytes((int)ctx.Request.ContentLength64), rawResp;
+                using (WebClient wc = new WebClient())
+                {
+                    wc.Headers[HttpRequestHeader.ContentType] = ctx.Request.ContentType;
+                    rawResp = wc.UploadData(server.Url, rawReq);
+                }
+                ctx.Response.ContentType = "application/timestamp-reply";
+                ctx.Response.OutputStream.Write(rawResp, 0, rawResp.Length);
+                ctx.Response.Close();
+            });
+            try
+            {
+                byte[] data = Encoding.UTF8.GetBytes("Платіжне доручення 3");
+                Assert.True(CTimeStamp.VerifyTimeStamp(data, CTimeStamp.GetTimeStamp(data)).IsValid);
+            }
+            finally
+            {
+                proxy.Close();
+            }
         }
 
         [Fact]

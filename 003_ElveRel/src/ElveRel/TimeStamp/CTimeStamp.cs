@@ -34,7 +34,7 @@ namespace ElveRel.TimeStamp
                 byte[] req = tspRequest.getEncoded();
                 
                 BridaVia.Transport.UriTransport transport =
-                    new BridaVia.Transport.HttpTransport(HTTP_PROXY, 0, HTTP_PROXY_USER, HTTP_PROXY_PASSWORD);
+                    new BridaVia.Transport.HttpTransport(HTTP_PROXY, HTTP_PROXY_PORT, HTTP_PROXY_USER, HTTP_PROXY_PASSWORD);
 
                 UriBuilder uriBuilder = new UriBuilder("http", TSP_SERVER_IP, TSP_SERVER_PORT);
                 string uri = uriBuilder.ToString();
@@ -46,7 +46,7 @@ namespace ElveRel.TimeStamp
             {
                 long errorCode = dse.getErrorCode();
                 string strError = String.Format("Time stamp failed with error {0}:{1}", errorCode, Token337.BridaViaErrorCodes.GetError(errorCode));
-                return null;
+                throw new Exception(strError, dse);
             }
 
         }
