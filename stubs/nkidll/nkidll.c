@@ -13,7 +13,7 @@ u8 nkiGetCertSize(u32 ctx, u8 certNo, u32 *size) { return NOT_CONNECTED; }
 u8 nkiGetCert(u32 ctx, u8 certNo, u8 *cert) { return NOT_CONNECTED; }
 u8 nkiCloseSession(u32 ctx) { return NOT_CONNECTED; }
 void nkiDestroyContext(u32 *ctx) { }
-void nkiGetInfo(u32 ctx, void *info) { }
+u8 nkiGetInfo(u32 ctx, void *info) { return NOT_CONNECTED; }
 u8 nkiGetCryptoParams(u32 ctx, u8 mode, u8 *buf, u32 *size) { return NOT_CONNECTED; }
 u8 nkiCheckPIN(u32 ctx, const char *pin) { return NOT_CONNECTED; }
 u8 nkiInitHash(u32 ctx, u8 *iv, u8 *uz) { return NOT_CONNECTED; }
@@ -23,7 +23,7 @@ u8 nkiInitDS(u32 ctx, u8 *arg) { return NOT_CONNECTED; }
 u8 nkiDSLoadData(u32 ctx, u8 *data, int len) { return NOT_CONNECTED; }
 u8 nkiSignFinal(u32 ctx, u8 *sign) { return NOT_CONNECTED; }
 u8 nkiGetSessionKey(u32 ctx, u8 *key, u8 *kek, u8 *pub, u8 *arg) { return NOT_CONNECTED; }
-void nkiInitCipher(u32 ctx, u8 *key, u8 *sync, u8 *uz) { }
-void nkiDecrypt(u32 ctx, u8 *data, int len, int mode) { }
+u8 nkiInitCipher(u32 ctx, u8 *key, u8 *sync, u8 *uz) { return NOT_CONNECTED; }
+u8 nkiDecrypt(u32 ctx, u8 *data, int len, int mode) { return NOT_CONNECTED; }
 void nkiResetCipher(u32 ctx, u8 *arg) { }
-void nkiGetMAC(u32 ctx, u8 *data, int len, u8 *mac) { }
+u8 nkiGetMAC(u32 ctx, u8 *data, int len, u8 *mac) { return NOT_CONNECTED; }

@@ -31,7 +31,7 @@ namespace ElveRel.Token318
         [DllImport(NKIDLL)]
         public static extern void nkiDestroyContext(ref uint hContext);
         [DllImport(NKIDLL)]
-        public static extern void nkiGetInfo(uint hContext, ref NKIinfo info);
+        public static extern byte nkiGetInfo(uint hContext, ref NKIinfo info);
         [DllImport(NKIDLL)]
         public static extern byte nkiGetCryptoParams(uint hContext, byte mode, byte[] buffer, ref uint size);
         [DllImport(NKIDLL, CharSet = CharSet.Ansi)]
@@ -51,12 +51,12 @@ namespace ElveRel.Token318
         [DllImport(NKIDLL)]
         public static extern byte nkiGetSessionKey(uint hContext, byte[] key, byte[] kek, byte[] pub, byte[] arg);
         [DllImport(NKIDLL)]
-        public static extern void nkiInitCipher(uint hContext, byte[] key, byte[] sync, byte[] uz);
+        public static extern byte nkiInitCipher(uint hContext, byte[] key, byte[] sync, byte[] uz);
         [DllImport(NKIDLL)]
-        public static extern void nkiDecrypt(uint hContext, byte[] data, int length, int mode);
+        public static extern byte nkiDecrypt(uint hContext, byte[] data, int length, int mode);
         [DllImport(NKIDLL)]
         public static extern void nkiResetCipher(uint hContext, byte[] arg);
         [DllImport(NKIDLL)]
-        public static extern void nkiGetMAC(uint hContext, byte[] data, int length, byte[] mac);
+        public static extern byte nkiGetMAC(uint hContext, byte[] data, int length, byte[] mac);
     }
 }

@@ -53,6 +53,8 @@ namespace ElveRel.Token318
                             break;
                         }
                     }
+                    if (nError == 0)
+                        return readerNames;
 
                 }
             }
@@ -101,7 +103,7 @@ namespace ElveRel.Token318
             if (nkiDevType <= NKI.NKI_NoUse || nkiDevType >= NKI.NKI_Author) { strError = "Тип устройства не поддерживается"; return null; }
                  
 
-            nkiError = NKI.nkiCreateContext(ref hContext, DevType);
+            nkiError = NKI.nkiCreateContext(ref hContext, nkiDevType);
             if (nkiError != 0)
                 strError = NKIErrorCodes.GetError(nkiError);
             else

@@ -24,21 +24,21 @@ namespace ElveRel.Token318
             hContext = aHandle;
             signatureSize = 0;
             NKIinfo nkiInfo = new NKIinfo();
-            NKI.nkiGetInfo(hContext, ref nkiInfo);
+            byte neError = NKI.nkiGetInfo(hContext, ref nkiInfo);
+            if (neError != 0) { Logout(); throw new Exception(NKIErrorCodes.GetError(neError)); }
             signatureSize = nkiInfo.dssize;
 
             uint crySize = (uint)uzByNki.Length;
             byte cryMode = 0x07;
-            byte neError = NKI.nkiGetCryptoParams(hContext, cryMode, uzByNki, ref crySize);
-            if (neError != 0) throw new Exception(NKIErrorCodes.GetError(neError));
+            neError = NKI.nkiGetCryptoParams(hContext, cryMode, uzByNki, ref crySize);
+            if (neError != 0) { Logout(); throw new Exception(NKIErrorCodes.GetError(neError)); }
 
 
         }
         public void Logout()
         {
-            byte err = NKI.nkiCloseSession(hContext);
-            if (err == 0)
-                NKI.nkiDestroyContext(ref hContext);
+            NKI.nkiCloseSession(hContext);
+            NKI.nkiDestroyContext(ref hContext);
         }
 
         public void Dispose()
@@ -130,17 +130,22 @@ namespace ElveRel.Token318
             if (zsum == 0)
                 throw new Exception("NkidllSession:unwrapKey -> nkiInvalidAccess");
 
-            NKI.nkiInitCipher(hContext, key, encData, Uz1141_u2l);
+            err = NKI.nkiInitCipher(hContext, key, encData, Uz1141_u2l);
+            if (err != 0) throw new Exception(NKIErrorCodes.GetError(err));
             System.Buffer.BlockCopy(encData, 8, key, 0, 32);
 
-            NKI.nkiDecrypt(hContext, key, 32, 2);
+            err = NKI.nkiDecrypt(hContext, key, 32, 2);
+            if (err != 0) throw new Exception(NKIErrorCodes.GetError(err));
             NKI.nkiResetCipher(hContext, null);
 
             byte[] mac = new byte[8];
             NKI.nkiResetCipher(hContext, null);
-            NKI.nkiGetMAC(hContext, key, 32, mac);
+            err = NKI.nkiGetMAC(hContext, key, 32, mac);
+            if (err != 0) throw new Exception(NKIErrorCodes.GetError(err));
 
-            System.Buffer.BlockCopy(mac4, 0, mac, 0, 4);
+            for (int i = 0; i < 4; i++)
+                if (mac[i] != mac4[i])
+                    throw new Exception("NkidllSession:unwrapKey -> nkiInvalidMAC");
         }
     }
 }
