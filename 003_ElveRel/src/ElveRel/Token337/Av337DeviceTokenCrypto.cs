@@ -33,11 +33,11 @@ namespace ElveRel.Token337
             strError = string.Empty;
             List<Certificate> oList = new List<Certificate>();
             Pkcs11Session oSession = null;
+            CK_ATTRIBUTE[] arrAttribute1 = null;
             try
             {
                 oSession = AvDeviceToken337.p11Module.newSession(nSlotID);
                 uint[] arrCertIDs = null;
-                CK_ATTRIBUTE[] arrAttribute1 = null;
 
                 //Получаем из токена список объектов сертификатов 
                 arrAttribute1 = new CK_ATTRIBUTE[] { AttributeUtil.CreateClassAttribute(CKO.CERTIFICATE) };		// Object class
@@ -52,9 +52,9 @@ namespace ElveRel.Token337
                 {
                     // A certificate that cannot be read or parsed is dropped without any message;
                     // the remaining ones are still returned.
+                    CK_ATTRIBUTE[] oAttibute = new CK_ATTRIBUTE[1];
                     try
                     {
-                        CK_ATTRIBUTE[] oAttibute = new CK_ATTRIBUTE[1];
                         //CkaCodes.CKA_VALUE - Value of the object (ex. certificate) (byte array)
                         oAttibute[0] = new CK_ATTRIBUTE();
                         oAttibute[0].type = CkaCodes.CKA_VALUE;
@@ -64,14 +64,17 @@ namespace ElveRel.Token337
                         byte[] cert = new byte[(int)(oAttibute[0].ulValueLen)];
                         System.Runtime.InteropServices.Marshal.Copy(oAttibute[0].pValue, cert, 0, cert.Length);
                         oList.Add(new Certificate(cert));
-                        // Freed only after the bytes were copied into managed memory.
-                        AttributeUtil.freeAttribute(ref oAttibute[0]);
                     }
                     catch
                     {
                     }
+                    finally
+                    {
+                        // Freed after the bytes were copied into managed memory, and also when
+                        // reading or parsing failed.
+                        AttributeUtil.freeAttribute(ref oAttibute[0]);
+                    }
                 }
-                AttributeUtil.freeAttribute(ref arrAttribute1[0]);
             }
             catch (DsException ex)
             {
@@ -85,6 +88,8 @@ namespace ElveRel.Token337
             }
             finally
             {
+                if (arrAttribute1 != null)
+                    AttributeUtil.freeAttribute(ref arrAttribute1[0]);
                 if (oSession != null)
                 {
                     try

@@ -35,11 +35,11 @@ namespace ElveRel.Token337
             strError = string.Empty;
             List<Certificate> oList = new List<Certificate>();
             Pkcs11Session oSession = null;
+            CK_ATTRIBUTE[] arrAttribute1 = null;
             try
             {
                 oSession = AvFileToken337.p11Module.newSession(nSlotID);
                 uint[] arrCertIDs = null;
-                CK_ATTRIBUTE[] arrAttribute1 = null;
                 StringBuilder sbErrorMark = new StringBuilder();
 
                 //Получаем из токена список объектов сертификатов 
@@ -53,9 +53,9 @@ namespace ElveRel.Token337
                 //Для каждого объекта сертификата получаем из него значение атрибута CKA.VALUE			
                 foreach (uint nCertID in arrCertIDs)
                 {
+                    CK_ATTRIBUTE[] oAttibute = new CK_ATTRIBUTE[1];
                     try
                     {
-                        CK_ATTRIBUTE[] oAttibute = new CK_ATTRIBUTE[1];
                         //CkaCodes.CKA_VALUE - Value of the object (ex. certificate) (byte array)
                         oAttibute[0] = new CK_ATTRIBUTE();
                         oAttibute[0].type = CkaCodes.CKA_VALUE;
@@ -65,8 +65,6 @@ namespace ElveRel.Token337
                         byte[] cert = new byte[(int)(oAttibute[0].ulValueLen)];
                         System.Runtime.InteropServices.Marshal.Copy(oAttibute[0].pValue, cert, 0, cert.Length);
                         oList.Add(new Certificate(cert));
-                        // Freed only after the bytes were copied out.
-                        AttributeUtil.freeAttribute(ref oAttibute[0]);
                     }
                     catch (Exception e)
                     {
@@ -74,8 +72,13 @@ namespace ElveRel.Token337
                         // still added.
                         sbErrorMark.Append(e.Message + "|");
                     }
+                    finally
+                    {
+                        // Freed after the bytes were copied out, and also when reading or parsing
+                        // failed.
+                        AttributeUtil.freeAttribute(ref oAttibute[0]);
+                    }
                 }
-                AttributeUtil.freeAttribute(ref arrAttribute1[0]);
                 // Set only when the whole loop ran; a failure outside it replaces this with that
                 // one error.
                 strError = sbErrorMark.ToString();
@@ -91,6 +94,8 @@ namespace ElveRel.Token337
             }
             finally
             {
+                if (arrAttribute1 != null)
+                    AttributeUtil.freeAttribute(ref arrAttribute1[0]);
                 if (oSession != null)
                 {
                     try
