@@ -103,6 +103,16 @@ namespace Security.Tests
         }
 
         [Fact]
+        public void CardPin_IsKeptForTheRun_NotInTheUserSettingsFile()
+        {
+            // what FrmRfsSession does after a login: keep the PIN, save the settings; a new start reads the file
+            MileRo.Properties.Settings.Default.CardPIN = "87651234";
+            MileRo.Properties.Settings.Default.Save();
+            Assert.Equal("87651234", MileRo.Properties.Settings.Default.CardPIN);
+            Assert.Equal("", new MileRo.Properties.Settings().CardPIN);
+        }
+
+        [Fact]
         public void Session_ExchangesEveryGroup()
         {
             using (new Server())

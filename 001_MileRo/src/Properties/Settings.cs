@@ -15,14 +15,14 @@ namespace MileRo.Properties
         }
 
         /// <summary>
-        /// PIN носія ключа, який запам'ятовує вікно входу
+        /// PIN носія ключа, який запам'ятовує вікно входу до кінця роботи програми (до файлу налаштувань не пишеться)
         /// </summary>
-        [UserScopedSetting, DefaultSettingValue("")]
         public string CardPIN
         {
-            get { return ((string)(this["CardPIN"])); }
-            set { this["CardPIN"] = value; }
+            get { return strCardPIN; }
+            set { strCardPIN = value; }
         }
+        private string strCardPIN = "";
 
         /// <summary>
         /// Каталог файлових ключів та сертифікатів програми (спочатку - каталог keys поточного каталогу)
