@@ -1,6 +1,7 @@
 // Stand-in for the dBASE IV driver of the Jet OLE DB provider (Extended Properties="dBASE IV"): the
 // folder is the database, CREATE TABLE name (...) writes name.dbf with CHAR, DATE and NUMERIC(p,s)
-// columns, INSERT INTO [name] (...) VALUES (?,...) appends a record from the positional parameters.
+// columns, INSERT INTO [name] (...) VALUES (?,...) appends a record from the positional parameters;
+// a table name that begins with a digit is taken only in brackets, as Jet takes it.
 namespace System.Data.OleDb
 {
     using System.Collections.Generic;
@@ -11,8 +12,8 @@ namespace System.Data.OleDb
 
     internal static class DbaseTable
     {
-        private static readonly Regex rxCreate = new Regex(@"^\s*CREATE\s+TABLE\s+\[?(\w+)\]?\s*\((.*)\)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
-        private static readonly Regex rxInsert = new Regex(@"^\s*INSERT\s+INTO\s+\[?(\w+)\]?\s*\(([^)]*)\)\s*VALUES\s*\(([^)]*)\)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex rxCreate = new Regex(@"^\s*CREATE\s+TABLE\s+(?:\[|(?!\d))(\w+)\]?\s*\((.*)\)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
+        private static readonly Regex rxInsert = new Regex(@"^\s*INSERT\s+INTO\s+(?:\[|(?!\d))(\w+)\]?\s*\(([^)]*)\)\s*VALUES\s*\(([^)]*)\)\s*$", RegexOptions.IgnoreCase | RegexOptions.Singleline);
         private static readonly Regex rxColumn = new Regex(@"^\s*\[?(\w+)\]?\s+(CHAR|DATE|NUMERIC)\s*(?:\(\s*(\d+)\s*(?:,\s*(\d+)\s*)?\))?\s*$", RegexOptions.IgnoreCase);
 
         internal static int Execute(string strFolder, string strSql, List<OleDbParameter> lstParams, Encoding enc)

@@ -85,7 +85,7 @@ namespace MileRo.Import
 
                 // CHAR widths are fixed by dBASE. Values longer than the width (e.g. 250 for names
                 // and purpose, 8 for OKPO codes) are cut or rejected by the provider.
-                string createCommand = @"CREATE TABLE " + tableName + @" (MFO CHAR(8), 
+                string createCommand = @"CREATE TABLE [" + tableName + @"] (MFO CHAR(8), 
                                                         ORGNAME CHAR(250), 
                                                         ORGOKPO CHAR(8), 
                                                         MEMBNAME CHAR(250), 
