@@ -47,11 +47,11 @@ namespace MileRo.Support
 			WINDOWPOS wp = new WINDOWPOS();
 
 			wp.hWnd = hWnd;
-			wp.hWndInsertAfter = new IntPtr(-1);
+			wp.hWndInsertAfter = hWndAfter;
 			wp.x = wp.y = wp.cx = wp.cy = 0;
 			// NOSIZE and NOMOVE keep the current size and position; NOACTIVATE keeps focus where
 			// it is.
-			wp.flags = SWP_NOSIZE|SWP_NOMOVE|SWP_NOZORDER|SWP_NOACTIVATE|SWP_SHOWWINDOW;
+			wp.flags = SWP_NOSIZE|SWP_NOMOVE|SWP_NOACTIVATE|SWP_SHOWWINDOW;
 
 			IntPtr pWp = Marshal.AllocHGlobal(Marshal.SizeOf(wp));
 			Marshal.StructureToPtr(wp, pWp, false);
@@ -65,6 +65,7 @@ namespace MileRo.Support
 			// The message goes straight to the default window procedure, bypassing any WndProc
 			// override on this form, and its result is returned.
 			DefWndProc(ref msg);
+			Marshal.FreeHGlobal(pWp);
 			return msg.Result;
 		}
 	}
