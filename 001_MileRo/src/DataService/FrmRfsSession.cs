@@ -140,7 +140,7 @@ namespace MileRo.DataService
             frmLogin.SetPFXFolder(frmLogin.PFXFolderPath);
             setPFXFolder = new BITUserAuthentication.SetPFXFolderDeletgate(frmLogin.SetPFXFolder);
 
-            if (frmLogin.ShowDialog(this) != DialogResult.OK) return;
+            if (frmLogin.ShowDialog(this) != DialogResult.OK) { frmLogin.Dispose(); return; }
 
             Properties.Settings.Default.CardPIN = frmLogin.CardPin;
             Properties.Settings.Default.BrokerID = CDataServiceLayer.Instance.BrokerID;
@@ -151,6 +151,7 @@ namespace MileRo.DataService
             Properties.Settings.Default.CheckConnection = frmLogin.bIsCheckConnection;
             Properties.Settings.Default.CardPIN = frmLogin.CardPin;
             Properties.Settings.Default.Save();
+            frmLogin.Dispose();
             
             CDataServiceLayer.Instance.SetUpdateProtocolDelegate(new UpdateProtocolDelegate(UpdateSessionProtocol));
 

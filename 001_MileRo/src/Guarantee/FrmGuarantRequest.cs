@@ -72,7 +72,7 @@ namespace MileRo.Guarantee
                 // Заявка удовлетворена
                 this.chkIsSatisfy.DataBindings.Add(new Binding("Checked", this.bindSrcRequest, "IsSatisfy", true));
                 // Причина неприятия заявки
-                this.txtRejectCause.DataBindings.Add(new Binding("Text", this.bindSrcRequest, "RejectCause", true, DataSourceUpdateMode.OnPropertyChanged, 0, "N2"));
+                this.txtRejectCause.DataBindings.Add(new Binding("Text", this.bindSrcRequest, "RejectCause", true, DataSourceUpdateMode.OnPropertyChanged, "", "N2"));
             }
             catch (Exception ex)
             {
@@ -141,6 +141,7 @@ namespace MileRo.Guarantee
                     bindMFOBlockAcc.ReadValue();
                     this.txtBlockAcc.Focus();
                 }
+                frmBanks.Dispose();
             }
             catch (Exception ex)
             {
@@ -304,6 +305,7 @@ namespace MileRo.Guarantee
             // is stored as about 0.06999 in the fraction, which becomes 7.5 and then 7. Without it
             // the result would be 6.
             long kop = (long)((val - t + 0.005) * 100);
+            if (kop == 100) { t++; kop = 0; }   // 100 копеек - перенос в гривны
 
             StringBuilder sb = new StringBuilder();
 

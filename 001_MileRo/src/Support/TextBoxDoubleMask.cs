@@ -99,6 +99,8 @@ namespace MileRo.Support
 				}
 				else if (nCurDotPos < 0 && nCurStrLen >= nLenBefore && e.KeyChar != ',' && e.KeyChar != '.' && this.SelectedText.Length <= 0)
 					e.Handled = true;
+				else if (nCurDotPos < 0 && (e.KeyChar == ',' || e.KeyChar == '.') && nCurStrLen - nCurCaretPos - this.SelectionLength > nLenAfter)
+					e.Handled = true;			// after the separator would stand more than N digits
 				break;				// default handler
 			}
 			base.OnKeyPress (e);
