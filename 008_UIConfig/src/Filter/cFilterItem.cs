@@ -149,7 +149,6 @@ public class CFilterItem {
     {
         strMessage = string.Empty;
 
-        char DelimChar = (tDataType == typeof(string)) ? '\'' : '\0';
         string strResult = string.Empty;
 
         switch (nFilterType)
@@ -169,7 +168,7 @@ public class CFilterItem {
                             return string.Empty;
                         }
 
-                        strResult = "(\"" + EscapeLiteral(val, '"') + "\" like (" + strHeaderText + " +'%'))";
+                        strResult = "(" + strHeaderText + " like '" + EscapeLiteral(val, '\'') + "%')";
                     }
                     else
                     {
@@ -189,7 +188,7 @@ public class CFilterItem {
                             return string.Empty;
                         }
 
-                        strResult = "(n\'" + EscapeLiteral(val, '\'') + "\' like (N\'%\'+" + strHeaderText + "+N\'%\'))";
+                        strResult = "(" + strHeaderText + " like N'%" + EscapeLiteral(val, '\'') + "%')";
                     }
                     else
                     {
@@ -209,7 +208,7 @@ public class CFilterItem {
                             return string.Empty;
                         }
 
-                        strResult = "(\"" + EscapeLiteral(val, '"') + "\" like ('%' + " + strHeaderText + "))";
+                        strResult = "(" + strHeaderText + " like '%" + EscapeLiteral(val, '\'') + "')";
                     }
                     else
                     {
@@ -219,32 +218,32 @@ public class CFilterItem {
                 }
             case (int)UIConfig.Filter.FilterType.eEQ:
                 {
-                    strResult = "(" + this.strHeaderText + "=" + DelimChar + EscapeLiteral(this.strFilterValue, DelimChar) + DelimChar + ")";
+                    strResult = "(" + this.strHeaderText + "=" + ValueLiteral(ref strMessage) + ")";
                     break;
                 }
             case (int)UIConfig.Filter.FilterType.eGE:
                 {
-                    strResult = "(" + this.strHeaderText + ">=" + DelimChar + EscapeLiteral(this.strFilterValue, DelimChar) + DelimChar + ")";
+                    strResult = "(" + this.strHeaderText + ">=" + ValueLiteral(ref strMessage) + ")";
                     break;
                 }
             case (int)UIConfig.Filter.FilterType.eGT:
                 {
-                    strResult = "(" + this.strHeaderText + ">" + DelimChar + EscapeLiteral(this.strFilterValue, DelimChar) + DelimChar + ")";
+                    strResult = "(" + this.strHeaderText + ">" + ValueLiteral(ref strMessage) + ")";
                     break;
                 }
             case (int)UIConfig.Filter.FilterType.eLE:
                 {
-                    strResult = "(" + this.strHeaderText + "<=" + DelimChar + EscapeLiteral(this.strFilterValue, DelimChar) + DelimChar + ")";
+                    strResult = "(" + this.strHeaderText + "<=" + ValueLiteral(ref strMessage) + ")";
                     break;
                 }
             case (int)UIConfig.Filter.FilterType.eLT:
                 {
-                    strResult = "(" + this.strHeaderText + "<" + DelimChar + EscapeLiteral(this.strFilterValue, DelimChar) + DelimChar + ")";
+                    strResult = "(" + this.strHeaderText + "<" + ValueLiteral(ref strMessage) + ")";
                     break;
                 }
             case (int)UIConfig.Filter.FilterType.eNE:
                 {
-                    strResult = "(" + this.strHeaderText + "<>" + DelimChar + EscapeLiteral(this.strFilterValue, DelimChar) + DelimChar + ")";
+                    strResult = "(" + this.strHeaderText + "<>" + ValueLiteral(ref strMessage) + ")";
                     break;
                 }
 
@@ -255,8 +254,33 @@ public class CFilterItem {
                 }
         }
 
-        // DelimChar '\0' means no delimiter (a column that is not a string): it must not stay in the text.
-        return strResult.Replace("\0", string.Empty);
+        return (strMessage.Length > 0) ? string.Empty : strResult;
+    }
+
+    /// <summary>
+    /// The value as a literal of the row-filter syntax: a string in quotes with ' doubled, a date as
+    /// #MM/dd/yyyy HH:mm:ss#, a number or a bool invariant. A value that is not of the column's type
+    /// (read in the current culture) sets strMessage.
+    /// </summary>
+    private string ValueLiteral(ref string strMessage)
+    {
+        if (tDataType == typeof(string))
+        {
+            return "'" + EscapeLiteral(strFilterValue, '\'') + "'";
+        }
+
+        try
+        {
+            object oVal = Convert.ChangeType(strFilterValue, tDataType, CultureInfo.CurrentCulture);
+            return (oVal is DateTime)
+                ? string.Format(CultureInfo.InvariantCulture, "#{0:MM/dd/yyyy HH:mm:ss}#", oVal)
+                : Convert.ToString(oVal, CultureInfo.InvariantCulture);
+        }
+        catch (Exception)
+        {
+            strMessage = strHeaderText + " !";
+            return string.Empty;
+        }
     }
 
     private static string EscapeLiteral(string val, char delim)
@@ -382,19 +406,25 @@ public class CFilterItem {
                 }
 
                 // The invariant culture keeps the literal month-first whatever the user's locale.
-                // For an entered day D, the condition is strictly after midnight starting D-1 and
-                // strictly before midnight starting D+1. Values at exactly those midnights are
-                // excluded.
+                // For an entered day D, the condition is from midnight starting D and strictly
+                // before midnight starting D+1.
                 sb.Append(sSl).Append(string.Format(CultureInfo.InvariantCulture,
-                    strDataPropertyName + " > #{0:M/dd/yyyy}# AND " +
+                    strDataPropertyName + " >= #{0:M/dd/yyyy}# AND " +
                     strDataPropertyName +
                     " < #{1:M/dd/yyyy}#",
-                    dt.Date.AddDays(-1), dt.Date.AddDays(1))).Append(sSr);
+                    dt.Date, dt.Date.AddDays(1))).Append(sSr);
             } else if(tDataType == typeof(bool)) {
                 bool bVal = true;
-                // bool.TryParse accepts only true or false, case-insensitively. The value is then
-                // written as True or False.
-                if(!bool.TryParse(strFilterValue, out bVal)) {
+                // As FrmFilter accepts them: Так or + for true, Ні or - for false, else true or false
+                // case-insensitively (bool.TryParse). The value is then written as True or False.
+                string strBool = strFilterValue.Trim();
+                if(strBool.Equals("Так", StringComparison.OrdinalIgnoreCase) || strBool == "+") {
+                    strBool = bool.TrueString;
+                } else if(strBool.Equals("Ні", StringComparison.OrdinalIgnoreCase) || strBool == "-") {
+                    strBool = bool.FalseString;
+                }
+
+                if(!bool.TryParse(strBool, out bVal)) {
                     strErrConvert = strHeaderText + " !";
                     return strItemResult;
                 }
