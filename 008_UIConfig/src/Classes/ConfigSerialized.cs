@@ -297,7 +297,7 @@ namespace UIConfig.Classes
             }
             catch
             {
-                ConfigTable.Remove(frm.Name);
+                ConfigTable.Remove(frm.Name + ".MdiChildren");
                 
                 return false;
             }
@@ -321,18 +321,19 @@ namespace UIConfig.Classes
                     BinaryFormatter formatter = new BinaryFormatter();
                     
                     //initialize an output stream
-                    Stream outputStream = new FileStream(Application.StartupPath + configFilePath, FileMode.Create, FileAccess.Write, FileShare.None);
+                    using (Stream outputStream = new FileStream(Application.StartupPath + configFilePath, FileMode.Create, FileAccess.Write, FileShare.None))
+                    {
+                        //serialize hashTable to outputStream
+                        formatter.Serialize(outputStream, ConfigTable);
 
-                    //serialize hashTable to outputStream
-                    formatter.Serialize(outputStream, ConfigTable);
-
-                    //Close stream 
-                    outputStream.Close();
+                        //Close stream 
+                        outputStream.Close();
+                    }
                 }
             }
             catch
             {
-                ConfigTable = null;
+                //Не сохранено: таблица в памяти остаётся как была
             }
         }
 
