@@ -28,6 +28,9 @@ public class UIForm : Form {
     /// </summary>
     private void formLoad(object sender, EventArgs e) {
         try {
+            // Any form takes its last position and size from the file
+            UserConfiguration.Configuration.GetFrmConfiguration(this);
+
             // If the form is an MDI form, look into the file to
             // check for the last position and size inside that MDI form
             if(this.IsMdiContainer) {
