@@ -53,7 +53,11 @@ namespace UIConfig.Classes.Support
         {
             int result;
 
-            if (xValue is IComparable) // если x реализует интерфейс IComparable
+            if (xValue == null || yValue == null) // пустое значение меньше любого другого
+            {
+                result = (xValue == null) ? ((yValue == null) ? 0 : -1) : 1;
+            }
+            else if (xValue is IComparable) // если x реализует интерфейс IComparable
             {
                 result = ((IComparable)xValue).CompareTo(yValue);
             }
