@@ -46,7 +46,7 @@ namespace Security.Tests
                 frm.AcceptButton.PerformClick();
 
                 Assert.Equal(DialogResult.OK, frm.DialogResult);
-                Assert.Equal("(Name like  '%an%' )  OR  (Age = 30)  AND  (Born > #11/30/2026# AND Born < #12/02/2026#)", frm.FilterString);
+                Assert.Equal("(Name like  '%an%' )  OR  (Age = 30)  AND  (Born >= #12/01/2026# AND Born < #12/02/2026#)", frm.FilterString);
 
                 DataTable dt = new DataTable();
                 dt.Columns.Add("Name", typeof(string));
@@ -54,7 +54,7 @@ namespace Security.Tests
                 dt.Columns.Add("Born", typeof(DateTime));
                 dt.Rows.Add("Ivan", 25, new DateTime(2026, 1, 5));
                 dt.Rows.Add("Olena", 30, new DateTime(2026, 12, 1));
-                dt.Rows.Add("Petro", 30, new DateTime(2026, 11, 1));
+                dt.Rows.Add("Petro", 30, new DateTime(2026, 11, 30, 12, 0, 0)); // the day before
                 dt.Rows.Add("Taras", 41, new DateTime(2026, 12, 1));
                 DataView dv = new DataView(dt) { RowFilter = frm.FilterString };
                 Assert.Equal(new[] { "Ivan", "Olena" }, dv.Cast<DataRowView>().Select(r => (string)r["Name"]));
@@ -95,9 +95,24 @@ namespace Security.Tests
             Assert.Equal("", strMsg);
 
             item = new CFilterItem(1, "Name", typeof(string), "ab c", (int)FilterType.eContains, 1);
-            Assert.Equal("(n'ab_c' like (N'%'+Name+N'%'))", item.GenerateItemString(out strMsg));
+            Assert.Equal("(Name like N'%ab_c%')", item.GenerateItemString(out strMsg));
             item = new CFilterItem(2, "Age", typeof(int), "5", (int)FilterType.eGE, 1);
             Assert.Equal("(Age>=5)", item.GenerateItemString(out strMsg));
+
+            // The value as a literal of the column's type: a date between #, a text in quotes.
+            DataTable dt = new DataTable();
+            dt.Columns.Add("Name", typeof(string));
+            dt.Columns.Add("Born", typeof(DateTime));
+            dt.Rows.Add("Ivan", new DateTime(2026, 1, 5));
+            dt.Rows.Add("Olena", new DateTime(2026, 12, 1));
+            dt.Rows.Add("Oleh", new DateTime(2026, 12, 3));
+            item = new CFilterItem(2, "Born", typeof(DateTime), "2026-12-01", (int)FilterType.eGE, 1);
+            DataView dv = new DataView(dt) { RowFilter = item.GenerateItemString(out strMsg) };
+            Assert.Equal(new[] { "Olena", "Oleh" }, dv.Cast<DataRowView>().Select(r => (string)r["Name"]));
+            item = new CFilterItem(1, "Name", typeof(string), "Ol", (int)FilterType.eBegin, 1);
+            dv.RowFilter = item.GenerateItemString(out strMsg) + " AND " +
+                new CFilterItem(1, "Name", typeof(string), "eh", (int)FilterType.eEnd, 1).GenerateItemString(out strMsg);
+            Assert.Equal(new[] { "Oleh" }, dv.Cast<DataRowView>().Select(r => (string)r["Name"]));
 
             // The string operators take Latin text only and refuse columns of other types.
             item = new CFilterItem(1, "Name", typeof(string), "Іван", (int)FilterType.eBegin, 1);
@@ -106,6 +121,15 @@ namespace Security.Tests
             item = new CFilterItem(1, "Age", typeof(int), "5", (int)FilterType.eEnd, 1);
             Assert.Equal("", item.GenerateItemString(out strMsg));
             Assert.Equal("Даний тип фільтру працює для типу \" Рядок \" !", strMsg);
+        }
+
+        [Fact]
+        public void FilterItemTakesYesAndNoThatTheFormAccepts()
+        {
+            string strMsg;
+            Assert.Equal(" (Active = True) ", new CFilterItem("Active", "Активний", "Так", typeof(bool), 1).GenerateItemString(out strMsg));
+            Assert.Equal("", strMsg);
+            Assert.Equal(" (Active = False) ", new CFilterItem("Active", "Активний", "-", typeof(bool), 1).GenerateItemString(out strMsg));
         }
 
         [Fact]
@@ -148,6 +172,11 @@ namespace Security.Tests
                 Assert.True(cfg.GetFrmConfiguration(frm));
                 Assert.Equal(new Rectangle(40, 50, 420, 310), frm.Bounds);
             }
+            using (UIForm frm = new UIForm { Name = "FrmUIConfigTest" })
+            {
+                frm.Show(); // UIForm takes its bounds on loading
+                Assert.Equal(new Rectangle(40, 50, 420, 310), frm.Bounds);
+            }
             DataGridView dgvNew = new DataGridView();
             foreach (string strCol in new[] { "A", "B", "C" })
                 dgvNew.Columns.Add(strCol, strCol);
@@ -158,6 +187,16 @@ namespace Security.Tests
             Assert.Equal(new[] { true, false, true }, dgvNew.Columns.Cast<DataGridViewColumn>().Select(c => c.Visible));
             Assert.Equal(150, dgvNew.Columns["C"].Width);
             Assert.False(cfg.GetDgvConfiguration("dgvOther", dgvNew));
+        }
+
+        [Fact]
+        public void ConfigurationKeepsItsTableWhenSavingFails()
+        {
+            ConfigSerialized cfg = new ConfigSerialized();
+            cfg.SetObjectConfiguration("Size", new Size(1, 2));
+            cfg.SetObjectConfiguration("Label", new Label()); // not serializable
+            cfg.SaveConfig();
+            Assert.Equal(new Size(1, 2), cfg.GetObjectConfiguration("Size"));
         }
 
         [Fact]
@@ -173,6 +212,11 @@ namespace Security.Tests
             // The same call again turns the order round (a second click on a header).
             lst.Sort("HeaderText", false);
             Assert.Equal("abc", string.Concat(lst.Select(c => c.HeaderText)));
+
+            // A column without a header sorts first.
+            lst = new SortableList<DTGColumn> { new DTGColumn(true, "b", "b", 0), new DTGColumn(true, "n", null, 1), new DTGColumn(true, "a", "a", 2) };
+            lst.Sort("HeaderText", true);
+            Assert.Equal(new[] { "n", "a", "b" }, lst.Select(c => c.m_strName));
         }
     }
 }
