@@ -172,7 +172,7 @@ namespace Security.Tests
                 Assert.True(cfg.GetFrmConfiguration(frm));
                 Assert.Equal(new Rectangle(40, 50, 420, 310), frm.Bounds);
             }
-            using (UIForm frm = new UIForm { Name = "FrmUIConfigTest" })
+            using (UIForm frm = new UIForm { Name = "FrmUIConfigTest", StartPosition = FormStartPosition.CenterScreen })
             {
                 frm.Show(); // UIForm takes its bounds on loading
                 Assert.Equal(new Rectangle(40, 50, 420, 310), frm.Bounds);

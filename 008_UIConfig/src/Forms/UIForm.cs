@@ -28,8 +28,11 @@ public class UIForm : Form {
     /// </summary>
     private void formLoad(object sender, EventArgs e) {
         try {
-            // Any form takes its last position and size from the file
-            UserConfiguration.Configuration.GetFrmConfiguration(this);
+            // Any form takes its last position and size from the file; a form placed so is not
+            // centred afterwards (Mono places a form by StartPosition after the Load event)
+            if(UserConfiguration.Configuration.GetFrmConfiguration(this)) {
+                this.StartPosition = FormStartPosition.Manual;
+            }
 
             // If the form is an MDI form, look into the file to
             // check for the last position and size inside that MDI form
