@@ -508,6 +508,8 @@ namespace BITUserAuthentication
             try
             {
                 string strErr = string.Empty;
+                if (lstSertificates != null) lstSertificates.Clear();
+                else lstSertificates = new List<CertificateWithAttribute>();
                 List<Certificate> lstCertificates = new List<Certificate>();
                 strErr = string.Empty;
                 // Only one certificate is read from a 318 card, so the list has at most one entry.
@@ -523,6 +525,7 @@ namespace BITUserAuthentication
                 {
                     if (strError.Length > 0)
                         MessageBox.Show(this, strError, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    bindSrcCertificates.ResetBindings(false);
                     return -1;
                 }
                 lstSertificates = CertificateWithAttribute.GetCertWithAttribList(lstCertificates);

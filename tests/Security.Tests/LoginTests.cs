@@ -2,6 +2,7 @@ using System;
 using System.Configuration;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Security.Cryptography.X509Certificates;
 using System.Windows.Forms;
 using BITUserAuthentication;
@@ -9,13 +10,14 @@ using BridaVia;
 using BridaVia.StandIn;
 using ElveRel;
 using ElveRel.TokenCommon;
+using ElveRel.Token318;
 using Xunit;
 
 namespace Security.Tests
 {
     /// <summary>
     /// The login dialog shown under Xvfb as FrmRfsSession opens it (uk-UA, PIN, handlers, key folder). Paths that
-    /// open a message box or frmPIN are modal and are left to a run by hand.
+    /// open frmPIN are modal and are left to a run by hand; message boxes are closed by a timer.
     /// </summary>
     [Collection("KeyFolder")]
     public class LoginTests
@@ -128,6 +130,42 @@ namespace Security.Tests
                 Assert.Equal(CertText(fx.Cert.getEncoded()), Ctl<ComboBox>(f, "cmbCert").Text);
             }
             Directory.Delete(strFolder, true);
+        }
+
+        /// <summary>Runs the action while a timer closes the message boxes shown over the form.</summary>
+        private static void ClosingMessageBoxes(Form frm, Action act)
+        {
+            using (Timer timer = new Timer { Interval = 300 })
+            {
+                timer.Tick += delegate
+                {
+                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
+                        if (f.Owner == frm) f.Close();
+                };
+                timer.Start();
+                act();
+            }
+        }
+
+        [Fact]
+        public void CardWithoutCertificateLeavesCertificateListEmpty()
+        {
+            // The project's demo 318 card (NKICadrDemo), a reader whose card yields no certificate, during the refresh.
+            FieldInfo fiCard = typeof(NKICard).GetField("cNKICard", BindingFlags.Static | BindingFlags.NonPublic);
+            object cardOld = fiCard.GetValue(NKICard.Instance);
+            using (FrmLogin f = Show(new FrmLogin("uk-UA"), fx.Folder))
+            {
+                ComboBox cmbDev = Ctl<ComboBox>(f, "cmbNKICards");
+                fiCard.SetValue(null, new NKICadrDemo(string.Empty, string.Empty));
+                try { ClosingMessageBoxes(f, () => Ctl<Button>(f, "btnRefreshDeviceList").PerformClick()); }
+                finally { fiCard.SetValue(null, cardOld); }
+                Assert.Equal(new[] { "ISC Reader 378 0", "user.pfx" }, Devices(f));
+
+                cmbDev.SelectedIndex = 1;
+                Assert.Equal(CertText(fx.Cert.getEncoded()), Ctl<ComboBox>(f, "cmbCert").Text);
+                ClosingMessageBoxes(f, () => cmbDev.SelectedIndex = 0);
+                Assert.Empty(Ctl<ComboBox>(f, "cmbCert").Items);
+            }
         }
 
         [Fact]
