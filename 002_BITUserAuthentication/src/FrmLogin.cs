@@ -614,6 +614,7 @@ namespace BITUserAuthentication
                     if (strError.Length > 0)
                         MessageBox.Show(this, strError, Text,
                                 MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    bindSrcCertificates.ResetBindings(false);
                     return -1;
                 }
                 lstSertificates = CertificateWithAttribute.GetCertWithAttribList(lstCertificates);
