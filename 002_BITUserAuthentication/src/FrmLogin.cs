@@ -660,6 +660,7 @@ namespace BITUserAuthentication
                         DialogResult dlgRslt = frmP.ShowDialog(this);
                         if (dlgRslt == DialogResult.Cancel)
                         {
+                            frmP.Dispose();
                             break;
                         }
                         if (dlgRslt == DialogResult.OK)
@@ -667,6 +668,7 @@ namespace BITUserAuthentication
                             // The PIN entered in the prompt replaces the main PIN field, so OK
                             // later checks the container with this same PIN.
                             txtPin.Text = frmP.PIN;
+                            frmP.Dispose();
                             string serr;
                             if (CryptoServicePFX.GetCertificateList(dev, txtPin.Text, out lstCertificates, out serr) != 0)
                             {
@@ -714,9 +716,9 @@ namespace BITUserAuthentication
 
                     bindSrcCertificates.Position = 0;
                 }
-                // An empty PFX list returns 0 rather than -1, so LoadCertificatesList shows no
-                // error box for it.
-                return lstSertificates == null ? 0 : lstSertificates.Count;
+                // A failed listing, a cancelled PIN prompt included, returns -1, so LoadCertificatesList
+                // shows its error. An empty PFX list returns 0, since its box is shown above.
+                return iRes != 0 ? -1 : lstSertificates == null ? 0 : lstSertificates.Count;
             }
             catch (DsException exp)
             {
