@@ -460,7 +460,7 @@ namespace BITUserAuthentication
                         {
                             iRetVal = InitCertListFromToken_X509(out strError);
                             if (iRetVal < 0)
-                                MessageBox.Show(this, strError, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                MessageBox.Show(this, string.IsNullOrEmpty(strError) ? "Сертифікати відсутні" : strError, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
                         break;
                     case TokenCommon.TokenMediaType.PFX:
@@ -563,12 +563,6 @@ namespace BITUserAuthentication
                 if (lstSertificates != null) lstSertificates.Clear();
                 else lstSertificates = new List<CertificateWithAttribute>();
                 List<Certificate> lstCertificates = Av337Token.Instance.GetCertificateListFromDeviceToken(nSlot, out strError);
-                if (lstCertificates == null || lstCertificates.Count <= 0)
-                {
-                    if (strError.Length > 0)
-                        MessageBox.Show(this, strError, Text,
-                                MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }
                 lstSertificates = CertificateWithAttribute.GetCertWithAttribList(lstCertificates);
                 if (lstSertificates == null || lstSertificates.Count <= 0)
                 {
@@ -992,7 +986,6 @@ namespace BITUserAuthentication
                 string strMsg = null;                
                 
                 strMsg = strMsg = string.Format("{0}{1}{2}{1}Inner Exception:{1}{3}", TranslateAuthMsg.NotConnection, Environment.NewLine,exp.Message, exp.InnerException!=null? exp.InnerException.Message:"");
-                if(exp.InnerException != null) strMsg += exp.InnerException.Message;
 
                 MessageBox.Show(this, strMsg, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 // Any unexpected exception during OK closes the dialog with Cancel.
