@@ -171,8 +171,9 @@ namespace BITUserAuthentication
             catch (Exception exp)
             {
                 // Handlers can only be attached after construction, so this field is still null
-                // here and the exception is not logged.
+                // here; the exception is passed on to the caller instead of a half-built form.
                 if (evtWriteToLog != null) evtWriteToLog(exp.Message);
+                throw;
             }
         }
 
@@ -1166,6 +1167,11 @@ namespace BITUserAuthentication
             {
 				components.Dispose();
 			}
+            if (disposing)
+            {
+                ttNKI.Dispose();
+                ttCert.Dispose();
+            }
 			base.Dispose(disposing);
 		}
     }
