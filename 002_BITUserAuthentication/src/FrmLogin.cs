@@ -171,8 +171,9 @@ namespace BITUserAuthentication
             catch (Exception exp)
             {
                 // Handlers can only be attached after construction, so this field is still null
-                // here and the exception is not logged.
+                // here; the exception is passed on to the caller instead of a half-built form.
                 if (evtWriteToLog != null) evtWriteToLog(exp.Message);
+                throw;
             }
         }
 
@@ -460,7 +461,7 @@ namespace BITUserAuthentication
                         {
                             iRetVal = InitCertListFromToken_X509(out strError);
                             if (iRetVal < 0)
-                                MessageBox.Show(this, strError, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                                MessageBox.Show(this, string.IsNullOrEmpty(strError) ? "Сертифікати відсутні" : strError, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
                         }
                         break;
                     case TokenCommon.TokenMediaType.PFX:
@@ -508,6 +509,8 @@ namespace BITUserAuthentication
             try
             {
                 string strErr = string.Empty;
+                if (lstSertificates != null) lstSertificates.Clear();
+                else lstSertificates = new List<CertificateWithAttribute>();
                 List<Certificate> lstCertificates = new List<Certificate>();
                 strErr = string.Empty;
                 // Only one certificate is read from a 318 card, so the list has at most one entry.
@@ -523,6 +526,7 @@ namespace BITUserAuthentication
                 {
                     if (strError.Length > 0)
                         MessageBox.Show(this, strError, Text, MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    bindSrcCertificates.ResetBindings(false);
                     return -1;
                 }
                 lstSertificates = CertificateWithAttribute.GetCertWithAttribList(lstCertificates);
@@ -560,12 +564,6 @@ namespace BITUserAuthentication
                 if (lstSertificates != null) lstSertificates.Clear();
                 else lstSertificates = new List<CertificateWithAttribute>();
                 List<Certificate> lstCertificates = Av337Token.Instance.GetCertificateListFromDeviceToken(nSlot, out strError);
-                if (lstCertificates == null || lstCertificates.Count <= 0)
-                {
-                    if (strError.Length > 0)
-                        MessageBox.Show(this, strError, Text,
-                                MessageBoxButtons.OK, MessageBoxIcon.Error);
-                }
                 lstSertificates = CertificateWithAttribute.GetCertWithAttribList(lstCertificates);
                 if (lstSertificates == null || lstSertificates.Count <= 0)
                 {
@@ -611,6 +609,7 @@ namespace BITUserAuthentication
                     if (strError.Length > 0)
                         MessageBox.Show(this, strError, Text,
                                 MessageBoxButtons.OK, MessageBoxIcon.Error);
+                    bindSrcCertificates.ResetBindings(false);
                     return -1;
                 }
                 lstSertificates = CertificateWithAttribute.GetCertWithAttribList(lstCertificates);
@@ -656,6 +655,7 @@ namespace BITUserAuthentication
                         DialogResult dlgRslt = frmP.ShowDialog(this);
                         if (dlgRslt == DialogResult.Cancel)
                         {
+                            frmP.Dispose();
                             break;
                         }
                         if (dlgRslt == DialogResult.OK)
@@ -663,6 +663,7 @@ namespace BITUserAuthentication
                             // The PIN entered in the prompt replaces the main PIN field, so OK
                             // later checks the container with this same PIN.
                             txtPin.Text = frmP.PIN;
+                            frmP.Dispose();
                             string serr;
                             if (CryptoServicePFX.GetCertificateList(dev, txtPin.Text, out lstCertificates, out serr) != 0)
                             {
@@ -710,9 +711,9 @@ namespace BITUserAuthentication
 
                     bindSrcCertificates.Position = 0;
                 }
-                // An empty PFX list returns 0 rather than -1, so LoadCertificatesList shows no
-                // error box for it.
-                return lstSertificates == null ? 0 : lstSertificates.Count;
+                // A failed listing, a cancelled PIN prompt included, returns -1, so LoadCertificatesList
+                // shows its error. An empty PFX list returns 0, since its box is shown above.
+                return iRes != 0 ? -1 : lstSertificates == null ? 0 : lstSertificates.Count;
             }
             catch (DsException exp)
             {
@@ -986,7 +987,6 @@ namespace BITUserAuthentication
                 string strMsg = null;                
                 
                 strMsg = strMsg = string.Format("{0}{1}{2}{1}Inner Exception:{1}{3}", TranslateAuthMsg.NotConnection, Environment.NewLine,exp.Message, exp.InnerException!=null? exp.InnerException.Message:"");
-                if(exp.InnerException != null) strMsg += exp.InnerException.Message;
 
                 MessageBox.Show(this, strMsg, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 // Any unexpected exception during OK closes the dialog with Cancel.
@@ -1167,6 +1167,11 @@ namespace BITUserAuthentication
             {
 				components.Dispose();
 			}
+            if (disposing)
+            {
+                ttNKI.Dispose();
+                ttCert.Dispose();
+            }
 			base.Dispose(disposing);
 		}
     }
