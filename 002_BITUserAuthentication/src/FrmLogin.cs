@@ -515,7 +515,7 @@ namespace BITUserAuthentication
                 strErr = string.Empty;
                 // Only one certificate is read from a 318 card, so the list has at most one entry.
                 byte[] baCert = NKICard.Instance.GetSertRawFromNKI(strCardName, 1, out strErr);
-                if (baCert != null && strError.Length <= 0)
+                if (baCert != null && strErr.Length <= 0)
                 {
                     Certificate crt = new Certificate(baCert);
                     if(crt != null) lstCertificates.Add(crt);
@@ -564,6 +564,12 @@ namespace BITUserAuthentication
                 if (lstSertificates != null) lstSertificates.Clear();
                 else lstSertificates = new List<CertificateWithAttribute>();
                 List<Certificate> lstCertificates = Av337Token.Instance.GetCertificateListFromDeviceToken(nSlot, out strError);
+                if (lstCertificates == null || lstCertificates.Count <= 0)
+                {
+                    if (strError.Length > 0)
+                        MessageBox.Show(this, strError, Text,
+                                MessageBoxButtons.OK, MessageBoxIcon.Error);
+                }
                 lstSertificates = CertificateWithAttribute.GetCertWithAttribList(lstCertificates);
                 if (lstSertificates == null || lstSertificates.Count <= 0)
                 {
