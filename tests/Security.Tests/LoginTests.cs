@@ -132,21 +132,6 @@ namespace Security.Tests
             Directory.Delete(strFolder, true);
         }
 
-        /// <summary>Runs the action while a timer closes the message boxes shown over the form.</summary>
-        private static void ClosingMessageBoxes(Form frm, Action act)
-        {
-            using (Timer timer = new Timer { Interval = 300 })
-            {
-                timer.Tick += delegate
-                {
-                    foreach (Form f in Application.OpenForms.Cast<Form>().ToList())
-                        if (f.Owner == frm) f.Close();
-                };
-                timer.Start();
-                act();
-            }
-        }
-
         [Fact]
         public void CardWithoutCertificateLeavesCertificateListEmpty()
         {
@@ -157,13 +142,13 @@ namespace Security.Tests
             {
                 ComboBox cmbDev = Ctl<ComboBox>(f, "cmbNKICards");
                 fiCard.SetValue(null, new NKICadrDemo(string.Empty, string.Empty));
-                try { ClosingMessageBoxes(f, () => Ctl<Button>(f, "btnRefreshDeviceList").PerformClick()); }
+                try { MileRoTests.ClosingMessageBoxes(f, () => Ctl<Button>(f, "btnRefreshDeviceList").PerformClick()); }
                 finally { fiCard.SetValue(null, cardOld); }
                 Assert.Equal(new[] { "ISC Reader 378 0", "user.pfx" }, Devices(f));
 
                 cmbDev.SelectedIndex = 1;
                 Assert.Equal(CertText(fx.Cert.getEncoded()), Ctl<ComboBox>(f, "cmbCert").Text);
-                ClosingMessageBoxes(f, () => cmbDev.SelectedIndex = 0);
+                MileRoTests.ClosingMessageBoxes(f, () => cmbDev.SelectedIndex = 0);
                 Assert.Empty(Ctl<ComboBox>(f, "cmbCert").Items);
             }
         }

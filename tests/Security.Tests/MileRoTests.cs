@@ -209,8 +209,13 @@ namespace Security.Tests
             return (T)frm.GetType().GetField(strName, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(frm);
         }
 
-        /// <summary>Runs the handler while a timer closes the message boxes it shows over the form; returns their texts (Mono's message box keeps its text in msgbox_text).</summary>
         private static List<string> CallClosingMessageBox(Form frm, string strHandler)
+        {
+            return ClosingMessageBoxes(frm, () => Call(frm, strHandler));
+        }
+
+        /// <summary>Runs the action while a timer closes the message boxes it shows over the form; returns their texts (Mono's message box keeps its text in msgbox_text).</summary>
+        internal static List<string> ClosingMessageBoxes(Form frm, Action act)
         {
             List<string> texts = new List<string>();
             using (Timer timer = new Timer { Interval = 300 })
@@ -226,7 +231,7 @@ namespace Security.Tests
                         }
                 };
                 timer.Start();
-                Call(frm, strHandler);
+                act();
             }
             return texts;
         }
