@@ -174,14 +174,14 @@ namespace Secure
 
             object result;
 
-            byte[] rawdataSekarepleAku = DecryptSignedPack(rawData, Key); 
+            byte[] rawSignPack = DecryptSignedPack(rawData, Key); 
 
-            if(rawdataSekarepleAku==null)
+            if(rawSignPack==null)
             {
                 return null;
             }
 
-            if (CryptoService.SignVerify(rawdataSekarepleAku, ref rawExtractMessage, out strError))
+            if (CryptoService.SignVerify(rawSignPack, ref rawExtractMessage, out strError))
             {         
                 using (System.IO.MemoryStream ms = new System.IO.MemoryStream(rawExtractMessage))
                 {
@@ -190,7 +190,7 @@ namespace Secure
                     object obj = bf.Deserialize(ms);
                     ms.Close();
 
-                    rawSign = rawdataSekarepleAku;
+                    rawSign = rawSignPack;
                     result = obj;
                 }
             }
@@ -217,14 +217,14 @@ namespace Secure
                     return null;
                 }
 
-                byte[] rawdataSekarepleAku = DecryptSignedPack(rawData, Key);
+                byte[] rawSignPack = DecryptSignedPack(rawData, Key);
 
-                if (rawdataSekarepleAku == null)
+                if (rawSignPack == null)
                 {
                     return null;
                 }
 
-                if (CryptoService.SignVerify(rawdataSekarepleAku, ref rawExtractMessage, out strVerifyError))
+                if (CryptoService.SignVerify(rawSignPack, ref rawExtractMessage, out strVerifyError))
                 {
                     using (System.IO.MemoryStream ms = new System.IO.MemoryStream(rawExtractMessage))
                     {
@@ -233,7 +233,7 @@ namespace Secure
                         object obj = bf.Deserialize(ms);
                         ms.Close();
 
-                        rawSign = rawdataSekarepleAku;
+                        rawSign = rawSignPack;
                         return obj; 
                     }
                 }
@@ -601,13 +601,13 @@ namespace Secure
                     return null;
                 }
 
-                byte[] rawdataSekarepleAku = DecryptSignedPack(rawData, Key);
-                if (rawdataSekarepleAku == null)
+                byte[] rawSignPack = DecryptSignedPack(rawData, Key);
+                if (rawSignPack == null)
                 {
                     return null;
                 }
 
-                if (CryptoService.SignVerifyWithSignerCert(rawdataSekarepleAku, null, ref rawExtractMessage, out certSigner, out strError))
+                if (CryptoService.SignVerifyWithSignerCert(rawSignPack, null, ref rawExtractMessage, out certSigner, out strError))
                 {
                     using (System.IO.MemoryStream ms = new System.IO.MemoryStream(rawExtractMessage))
                     {
@@ -616,7 +616,7 @@ namespace Secure
                         object obj = bf.Deserialize(ms);
                         ms.Close();
 
-                        rawSign = rawdataSekarepleAku;
+                        rawSign = rawSignPack;
                         return obj; 
                     }
                 }
