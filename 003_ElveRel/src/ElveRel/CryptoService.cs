@@ -273,15 +273,15 @@ namespace ElveRel
         /// certificate as signer, and optionally adds a timestamp. It never throws: failures return
         /// null with the reason in strSignResult.
         /// </summary>
-        public static byte[] SignData(List<BridaVia.Certificate> lstSignresCert, int nSlotID, string strPIN, bool bIsDataAttached, byte[] rawData, out string strSignResult, bool isAddTs = true)
+        public static byte[] SignData(List<BridaVia.Certificate> lstSignerCerts, int nSlotID, string strPIN, bool bIsDataAttached, byte[] rawData, out string strSignResult, bool isAddTs = true)
         {
             strSignResult = string.Empty;
 
-            if (rawData == null || rawData.Length == 0 || lstSignresCert == null || lstSignresCert.Count <= 0)
+            if (rawData == null || rawData.Length == 0 || lstSignerCerts == null || lstSignerCerts.Count <= 0)
             {
                 // When both the data and the signer list are missing, the missing-signer message
                 // wins.
-                strSignResult = (lstSignresCert == null || lstSignresCert.Count <= 0) ? "Сертифікат пидписувача відсутній" : "Дані на підпис відсутні";
+                strSignResult = (lstSignerCerts == null || lstSignerCerts.Count <= 0) ? "Сертифікат пидписувача відсутній" : "Дані на підпис відсутні";
                 return null;
             }
 
@@ -305,7 +305,7 @@ namespace ElveRel
 
                     // All certificates share one session, so every private key must sit on the
                     // same token and slot.
-                    foreach (BridaVia.Certificate Cert in lstSignresCert)
+                    foreach (BridaVia.Certificate Cert in lstSignerCerts)
                     {
                         BridaVia.PrivateKeys.PrivateKey prkTarget = Session.GetCertPrivKey(Cert);
 
@@ -360,9 +360,9 @@ namespace ElveRel
             byte[] rawSignContent = null;
             string strVerifyResult = string.Empty;
 
-            bool bVefyResult = SignVerify(rawCmsAdvanced, ref rawSignContent, out strVerifyResult);
+            bool bVerifyResult = SignVerify(rawCmsAdvanced, ref rawSignContent, out strVerifyResult);
 
-            if (!bVefyResult || rawSignContent == null || rawSignContent.Length == 0)
+            if (!bVerifyResult || rawSignContent == null || rawSignContent.Length == 0)
             {
                 if (strVerifyResult.Length <= 0) strVerifyResult = "Помилка операції перевірки підпису.";
                 throw new Exception(strVerifyResult);
@@ -373,8 +373,8 @@ namespace ElveRel
         public static byte[] SignVerify(byte[] rawCmsAdvanced, out string strVerifyResult)
         {
             byte[] rawSignContent = null;
-            bool bVefyResult = SignVerify(rawCmsAdvanced, ref rawSignContent, out strVerifyResult);
-            if (bVefyResult) return rawSignContent;
+            bool bVerifyResult = SignVerify(rawCmsAdvanced, ref rawSignContent, out strVerifyResult);
+            if (bVerifyResult) return rawSignContent;
             else return null;
         }
 
@@ -424,12 +424,12 @@ namespace ElveRel
                         {
                             int nVerificationStatus = signerInfo.verificationStatus;
                             BridaVia.Certificate cert = signerInfo.getCertificate();
-                            string strCertSN = string.Empty;
-                            string strCertOXN = string.Empty;
+                            string strCertCN = string.Empty;
+                            string strCertOU = string.Empty;
                             // A missing CN or OU leaves null, which is printed as empty.
-                            cert.getSubjectName("CN", out strCertSN);
-                            cert.getSubjectName("OU", out strCertOXN);
-                            strBuilder.AppendLine(string.Format("{0} {1} {2}", ElveRel.Token337.SignerValidateStatusErrorCodes.GetError(nVerificationStatus), strCertOXN ?? "", strCertSN ?? ""));
+                            cert.getSubjectName("CN", out strCertCN);
+                            cert.getSubjectName("OU", out strCertOU);
+                            strBuilder.AppendLine(string.Format("{0} {1} {2}", ElveRel.Token337.SignerValidateStatusErrorCodes.GetError(nVerificationStatus), strCertOU ?? "", strCertCN ?? ""));
                         }
                     }
                     strVerifyResult = strBuilder.ToString();
@@ -445,11 +445,11 @@ namespace ElveRel
                         if (cert.isEqualTo(certIncluded)) bIsEncryptorIncluded = true;
                     }
 
-                    string strCertSN = string.Empty;
-                    string strCertOXN = string.Empty;
-                    cert.getSubjectName("CN", out strCertSN);
-                    cert.getSubjectName("OU", out strCertOXN);
-                    strBuilder.AppendLine(string.Format("{0} {1}", strCertOXN ?? "", strCertSN ?? ""));
+                    string strCertCN = string.Empty;
+                    string strCertOU = string.Empty;
+                    cert.getSubjectName("CN", out strCertCN);
+                    cert.getSubjectName("OU", out strCertOU);
+                    strBuilder.AppendLine(string.Format("{0} {1}", strCertOU ?? "", strCertCN ?? ""));
                 }
                 strVerifyResult = strBuilder.ToString();
                 if (certIncluded != null && !bIsEncryptorIncluded)
@@ -508,11 +508,11 @@ namespace ElveRel
                         {
                             int nVerificationStatus = signerInfo.verificationStatus;
                             BridaVia.Certificate cert = signerInfo.getCertificate();
-                            string strCertSN = string.Empty;
-                            string strCertOXN = string.Empty;
-                            cert.getSubjectName("CN", out strCertSN);
-                            cert.getSubjectName("OU", out strCertOXN);
-                            strBuilder.AppendLine(string.Format("{0} {1} {2}", ElveRel.Token337.SignerValidateStatusErrorCodes.GetError(nVerificationStatus), strCertOXN ?? "", strCertSN ?? ""));
+                            string strCertCN = string.Empty;
+                            string strCertOU = string.Empty;
+                            cert.getSubjectName("CN", out strCertCN);
+                            cert.getSubjectName("OU", out strCertOU);
+                            strBuilder.AppendLine(string.Format("{0} {1} {2}", ElveRel.Token337.SignerValidateStatusErrorCodes.GetError(nVerificationStatus), strCertOU ?? "", strCertCN ?? ""));
                         }
                     }
                     strVerifyResult = strBuilder.ToString();
@@ -528,11 +528,11 @@ namespace ElveRel
                         if (cert.isEqualTo(certIncluded)) bIsEncryptorIncluded = true;
                     }
 
-                    string strCertSN = string.Empty;
-                    string strCertOXN = string.Empty;
-                    cert.getSubjectName("CN", out strCertSN);
-                    cert.getSubjectName("OU", out strCertOXN);
-                    strBuilder.AppendLine(string.Format("{0} {1}", strCertOXN ?? "", strCertSN ?? ""));
+                    string strCertCN = string.Empty;
+                    string strCertOU = string.Empty;
+                    cert.getSubjectName("CN", out strCertCN);
+                    cert.getSubjectName("OU", out strCertOU);
+                    strBuilder.AppendLine(string.Format("{0} {1}", strCertOU ?? "", strCertCN ?? ""));
 
                     certSigner = cert;
                 }
