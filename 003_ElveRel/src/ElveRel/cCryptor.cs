@@ -5,7 +5,7 @@ namespace ElveRel
 {
     public static class cCryptor
     {
-        readonly static string EncAlgoritm = "1.2.804.2.1.1.1.1.1.1.3"; 
+        readonly static string EncAlgorithm = "1.2.804.2.1.1.1.1.1.1.3"; 
         // "DK 102-02-05/1.1:2010": З.3 1.2.804.2.1.1.1.1.1.1.3 "ДСТУ ГОСТ 28147:2009"
         
         readonly static CryptolibAlgFactory algFactory = new CryptolibAlgFactory(); 
@@ -25,16 +25,16 @@ namespace ElveRel
             
             try
             {
-                byte[] decrypted = new byte[rawInput.Length];
-                rawInput.CopyTo(decrypted, 0);
+                byte[] encrypted = new byte[rawInput.Length];
+                rawInput.CopyTo(encrypted, 0);
 
                 ContentEncryptionAlg crypt = algFactory.getEncryptionAlg(
-                EncAlgoritm, null, Key);
+                EncAlgorithm, null, Key);
 
                 Int32 len = 0;
-                crypt.encrypt(decrypted, 0, decrypted.Length, out len);
+                crypt.encrypt(encrypted, 0, encrypted.Length, out len);
                 
-                return decrypted;
+                return encrypted;
             }
             catch (Exception e)
             {
@@ -61,7 +61,7 @@ namespace ElveRel
                 rawInput.CopyTo(decrypted, 0);
 
                 ContentEncryptionAlg crypt = algFactory.getEncryptionAlg(
-                EncAlgoritm, null, Key);
+                EncAlgorithm, null, Key);
 
                 Int32 len = 0;
                 crypt.decrypt(decrypted, 0, decrypted.Length, out len);
