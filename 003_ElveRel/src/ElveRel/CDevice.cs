@@ -78,7 +78,7 @@ namespace ElveRel
             List<CDevice> list337chip = GetDevicesList_337(out strError);
             List<CDevice> list337file = GetDevicesList_337File(out strError);
             List<CDevice> list318 =     GetDevicesList_318(out strError);
-            List<CDevice> list1_2 = GetDevicesList_X509(out strError);
+            List<CDevice> listX509 = GetDevicesList_X509(out strError);
             List<CDevice> listPFX = GetDevicesListPFX(out strError);
 
             // Every source list is filtered to its own media type, so devices reported as
@@ -95,9 +95,9 @@ namespace ElveRel
             {
                 deviceList.AddRange(GetDeviceByDevType(list318, TokenMediaType.Avtor318));
             }
-            if (list1_2 != null && list1_2.Count > 0)
+            if (listX509 != null && listX509.Count > 0)
             {
-                deviceList.AddRange(GetDeviceByDevType(list1_2, TokenMediaType.Windows_X509_Store));
+                deviceList.AddRange(GetDeviceByDevType(listX509, TokenMediaType.Windows_X509_Store));
             }
             if (listPFX != null && listPFX.Count > 0)
             {
@@ -217,18 +217,18 @@ namespace ElveRel
                             // its own device.
                             int[] slots = keyFile.enumSlots(true);
 
-                            foreach (var slotinfo in slots)
+                            foreach (var nSlot in slots)
                             {
                                 try
                                 {
-                                    BridaVia.KeyStores.SlotInfo inf = keyFile.getSlotInfo(slotinfo);
+                                    BridaVia.KeyStores.SlotInfo inf = keyFile.getSlotInfo(nSlot);
                                     // add file to list
                                     list.Add(new CDevice()
                                     {
                                         DevicePath = file,
-                                        DeviceName = (slotinfo > 0 ? slotinfo.ToString() + ": " : "") + System.IO.Path.GetFileName(file),
+                                        DeviceName = (nSlot > 0 ? nSlot.ToString() + ": " : "") + System.IO.Path.GetFileName(file),
                                         DeviceType = TokenMediaType.PFXprog,
-                                        UsbSlot = slotinfo
+                                        UsbSlot = nSlot
                                     });
                                 }
                                 catch (Exception)
