@@ -276,8 +276,7 @@ namespace ElveRel
         {
             // Returns null when no device has this slot. Slot numbers can repeat across media
             // types, so the first match wins.
-            CDevice result = lstDevices.Find(cDev => cDev.UsbSlot == nSlotID);
-            return result;
+            return lstDevices.Find(cDev => cDev.UsbSlot == nSlotID);
         }
 
         public static List<CDevice> GetDeviceByDevType(List<CDevice> lstDevices, TokenMediaType nType)

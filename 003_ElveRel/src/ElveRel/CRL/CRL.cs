@@ -24,9 +24,7 @@ namespace ElveRel.CRL
         {
             if (File.Exists(strFileName))
             {
-                byte[] RawData = File.ReadAllBytes(strFileName);
-
-                return RawData;
+                return File.ReadAllBytes(strFileName);
             }
             return null;
         }
@@ -87,9 +85,7 @@ namespace ElveRel.CRL
 
             verifier.update(data);
 
-            bool verified = verifier.verify(crl.getSignature());
-
-            return verified;
+            return verifier.verify(crl.getSignature());
         }
         
         public static bool downloadCRL(Certificate cert, out String strError)

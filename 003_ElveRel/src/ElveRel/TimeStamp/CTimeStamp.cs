@@ -38,8 +38,7 @@ namespace ElveRel.TimeStamp
 
                 UriBuilder uriBuilder = new UriBuilder("http", TSP_SERVER_IP, TSP_SERVER_PORT);
                 string uri = uriBuilder.ToString();
-                byte[] rep = transport.post(uri, req, "application/timestamp-query", "application/timestamp-reply");
-                return rep;
+                return transport.post(uri, req, "application/timestamp-query", "application/timestamp-reply");
 
             }
             catch (BridaVia.DsException dse)
