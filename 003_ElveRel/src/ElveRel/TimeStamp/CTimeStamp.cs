@@ -74,8 +74,8 @@ namespace ElveRel.TimeStamp
                 BridaVia.Algorithms.InternationalAlgFactory algFactory = new BridaVia.Algorithms.InternationalAlgFactory();
                 tspRes.compareWithDocBegin(TSP_HASH_ID, algFactory);
                 tspRes.compareWithDocUpdate(rawDataMarkedByTS);
-                bool men = tspRes.compareWithDocFinal();
-                if (!men)
+                bool bIsMatch = tspRes.compareWithDocFinal();
+                if (!bIsMatch)
                 {
                     outCheck.strTsState = "Timestamp doesn't correspond the data";
                     return outCheck;
