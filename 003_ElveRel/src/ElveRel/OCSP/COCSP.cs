@@ -16,11 +16,11 @@ namespace ElveRel.OCSP
         public static string HTTP_PROXY_USER = null;
         public static string HTTP_PROXY_PASSWORD = null;
 
-        public static bool VerifyOcspCertStatus(BridaVia.Certificate cert, string OCSP_URI, out string strVerivyStatus)
+        public static bool VerifyOcspCertStatus(BridaVia.Certificate cert, string OCSP_URI, out string strVerifyStatus)
         {
             try
             {
-                strVerivyStatus = string.Empty;
+                strVerifyStatus = string.Empty;
                 BridaVia.Algorithms.CryptolibAlgFactory algFactory = new BridaVia.Algorithms.CryptolibAlgFactory();
                 BridaVia.OcspRequest request = new BridaVia.OcspRequest(OCSP_HASH_ID, algFactory, cert, null);
                 byte[] encRes = request.getEncoded();
@@ -35,7 +35,7 @@ namespace ElveRel.OCSP
 
                 if (encRes == null || encRes.Length == 0)
                 {
-                    strVerivyStatus = string.Format("HTTP error {0}", strHttpError);
+                    strVerifyStatus = string.Format("HTTP error {0}", strHttpError);
                     return false;
                 }
 
@@ -45,7 +45,7 @@ namespace ElveRel.OCSP
 
                 if (nStatus != (int)OCSPResponseStatus.successful)
                 {
-                    strVerivyStatus = string.Format("Bad OCSP response: status={0} {1}", nStatus, COCSPResponseStatus.GetOCSPResponseStatus(nStatus));
+                    strVerifyStatus = string.Format("Bad OCSP response: status={0} {1}", nStatus, COCSPResponseStatus.GetOCSPResponseStatus(nStatus));
                     return false;
                 }
 
@@ -75,7 +75,7 @@ namespace ElveRel.OCSP
                             strStatus = "Cannot verify OCSP response\n";
                             break;
                     }
-                    strVerivyStatus = string.Format("Bad Verification Status: {0} {1}", nVerifyStatus, strStatus);
+                    strVerifyStatus = string.Format("Bad Verification Status: {0} {1}", nVerifyStatus, strStatus);
                     return false;
                 }
 
@@ -85,7 +85,7 @@ namespace ElveRel.OCSP
 
                 if (nCertStatus != (int)CertStatuses.GOOD)
                 {
-                    strVerivyStatus = string.Format("Невірний сертифікат: статус={0}: {1}, причина={2}: {3}",
+                    strVerifyStatus = string.Format("Невірний сертифікат: статус={0}: {1}, причина={2}: {3}",
                                                             nCertStatus
                                                             ,COCSPCertStatus.GetOCSPCertStatusUA(nCertStatus),
                                                             nCertRevoc
@@ -94,7 +94,7 @@ namespace ElveRel.OCSP
                 }
                 else
                 {
-                    strVerivyStatus = string.Format("Сertificate: status={0} {1}, reason={2}",
+                    strVerifyStatus = string.Format("Сertificate: status={0} {1}, reason={2}",
                                                      nCertStatus, COCSPCertStatus.GetOCSPCertStatus(nCertStatus), nCertRevoc);
                     return true;
                 }
@@ -103,12 +103,12 @@ namespace ElveRel.OCSP
             catch (BridaVia.DsException dse)
             {
                 long errorCode = dse.getErrorCode();
-                strVerivyStatus = String.Format("Помилка запиту до OCSP DS {0}:{1}", errorCode, Token337.BridaViaErrorCodes.GetError(errorCode));
+                strVerifyStatus = String.Format("Помилка запиту до OCSP DS {0}:{1}", errorCode, Token337.BridaViaErrorCodes.GetError(errorCode));
                 return false;
             }
             catch (Exception e)
             {
-                strVerivyStatus = String.Format("Помилка запиту до OCSP" + Environment.NewLine + "{0}", e.Message);
+                strVerifyStatus = String.Format("Помилка запиту до OCSP" + Environment.NewLine + "{0}", e.Message);
                 return false;
             }
         }
