@@ -164,12 +164,12 @@ namespace ElveRel
             {
                 BridaVia.PrivateKeys.PrivateKey privKey = f_Key.getPrivateKey(DEV.UsbSlot, certEnc);
 
-                int signerIndex = envData.getRecipientIndex(certEnc.getEncoded());
+                int nRecipientIndex = envData.getRecipientIndex(certEnc.getEncoded());
                 // A negative index means this certificate is not among the message recipients.
-                if (signerIndex < 0)
+                if (nRecipientIndex < 0)
                     throw new Exception("Ви не належете до переліку отрумувачів повідомлення.");
 
-                BridaVia.Algorithms.ContentEncryptionAlg contDecryItem = envData.newContentDecryptor(signerIndex, privKey, alg);
+                BridaVia.Algorithms.ContentEncryptionAlg contDecryItem = envData.newContentDecryptor(nRecipientIndex, privKey, alg);
                 // Returns the raw session key octets without decrypting the content.
                 return contDecryItem.getKeyOctets();
             }
