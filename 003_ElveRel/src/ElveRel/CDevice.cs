@@ -221,7 +221,7 @@ namespace ElveRel
                             {
                                 try
                                 {
-                                    BridaVia.KeyStores.SlotInfo inf = keyFile.getSlotInfo(nSlot);
+                                    keyFile.getSlotInfo(nSlot);
                                     // add file to list
                                     list.Add(new CDevice()
                                     {

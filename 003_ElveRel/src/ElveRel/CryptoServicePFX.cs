@@ -113,7 +113,7 @@ namespace ElveRel
                 }
 
                 BridaVia.PrivateKeys.PrivateKey privKey = f_Key.getPrivateKey(dev.UsbSlot, signingCert);
-                BridaVia.SignerInfo sInf = md.addSigner(signingCert.getEncoded(), privKey);
+                md.addSigner(signingCert.getEncoded(), privKey);
                 md.update(Content);
 
                 if (isAddTs && Support.IsUseTSP)
@@ -214,7 +214,7 @@ namespace ElveRel
             try
             {
                 // Only checks that the slot exists; the slot info itself is not used.
-                BridaVia.KeyStores.SlotInfo inf = f_Key.getSlotInfo(dev.UsbSlot);
+                f_Key.getSlotInfo(dev.UsbSlot);
             }
             catch
             {
