@@ -113,7 +113,7 @@ namespace ElveRel
                 }
 
                 BridaVia.PrivateKeys.PrivateKey privKey = f_Key.getPrivateKey(dev.UsbSlot, signingCert);
-                BridaVia.SignerInfo sInf = md.addSigner(signingCert.getEncoded(), privKey);
+                md.addSigner(signingCert.getEncoded(), privKey);
                 md.update(Content);
 
                 if (isAddTs && Support.IsUseTSP)
@@ -164,12 +164,12 @@ namespace ElveRel
             {
                 BridaVia.PrivateKeys.PrivateKey privKey = f_Key.getPrivateKey(DEV.UsbSlot, certEnc);
 
-                int signerIndex = envData.getRecipientIndex(certEnc.getEncoded());
+                int nRecipientIndex = envData.getRecipientIndex(certEnc.getEncoded());
                 // A negative index means this certificate is not among the message recipients.
-                if (signerIndex < 0)
+                if (nRecipientIndex < 0)
                     throw new Exception("Ви не належете до переліку отрумувачів повідомлення.");
 
-                BridaVia.Algorithms.ContentEncryptionAlg contDecryItem = envData.newContentDecryptor(signerIndex, privKey, alg);
+                BridaVia.Algorithms.ContentEncryptionAlg contDecryItem = envData.newContentDecryptor(nRecipientIndex, privKey, alg);
                 // Returns the raw session key octets without decrypting the content.
                 return contDecryItem.getKeyOctets();
             }
@@ -214,7 +214,7 @@ namespace ElveRel
             try
             {
                 // Only checks that the slot exists; the slot info itself is not used.
-                BridaVia.KeyStores.SlotInfo inf = f_Key.getSlotInfo(dev.UsbSlot);
+                f_Key.getSlotInfo(dev.UsbSlot);
             }
             catch
             {

@@ -38,8 +38,7 @@ namespace ElveRel.TimeStamp
 
                 UriBuilder uriBuilder = new UriBuilder("http", TSP_SERVER_IP, TSP_SERVER_PORT);
                 string uri = uriBuilder.ToString();
-                byte[] rep = transport.post(uri, req, "application/timestamp-query", "application/timestamp-reply");
-                return rep;
+                return transport.post(uri, req, "application/timestamp-query", "application/timestamp-reply");
 
             }
             catch (BridaVia.DsException dse)
@@ -75,8 +74,8 @@ namespace ElveRel.TimeStamp
                 BridaVia.Algorithms.InternationalAlgFactory algFactory = new BridaVia.Algorithms.InternationalAlgFactory();
                 tspRes.compareWithDocBegin(TSP_HASH_ID, algFactory);
                 tspRes.compareWithDocUpdate(rawDataMarkedByTS);
-                bool men = tspRes.compareWithDocFinal();
-                if (!men)
+                bool bIsMatch = tspRes.compareWithDocFinal();
+                if (!bIsMatch)
                 {
                     outCheck.strTsState = "Timestamp doesn't correspond the data";
                     return outCheck;
