@@ -14,7 +14,7 @@ namespace Secure
 {
 	public static class CSecure
 	{
-        private static readonly string EncAlgoritm = "1.2.804.2.1.1.1.1.1.1.3";
+        private static readonly string EncAlgorithm = "1.2.804.2.1.1.1.1.1.1.3";
 
         private static readonly CryptolibAlgFactory algFactory = new CryptolibAlgFactory();
 
@@ -443,7 +443,7 @@ namespace Secure
 
                 byte[] rawCompress = ms.ToArray();
                 //contenct encryption instance
-                ContentEncryptionAlg encAlg = algFactory.getEncryptionAlg(CSecure.EncAlgoritm, null, Key);
+                ContentEncryptionAlg encAlg = algFactory.getEncryptionAlg(CSecure.EncAlgorithm, null, Key);
                 int outLength = 0;
                 //encrypt compressed data
                 encAlg.encrypt(rawCompress, 0, rawCompress.Length, out outLength);
@@ -484,7 +484,7 @@ namespace Secure
 
                 byte[] rawCompress = ms.ToArray();
                 //contenct encryption instance
-                ContentEncryptionAlg encAlg = algFactory.getEncryptionAlg(CSecure.EncAlgoritm, null, Key);
+                ContentEncryptionAlg encAlg = algFactory.getEncryptionAlg(CSecure.EncAlgorithm, null, Key);
                 int outLength = 0;
                 //encrypt compressed data
                 encAlg.encrypt(rawCompress, 0, rawCompress.Length, out outLength);
@@ -514,7 +514,7 @@ namespace Secure
                 byte[] rawCompress = new byte[rawInput.Length];
                 rawInput.CopyTo(rawCompress, 0);
                 //contenct encryption instance
-                ContentEncryptionAlg encAlg = algFactory.getEncryptionAlg(CSecure.EncAlgoritm, null, Key);
+                ContentEncryptionAlg encAlg = algFactory.getEncryptionAlg(CSecure.EncAlgorithm, null, Key);
                 int outLength = 0;
                 //decrypt compressed data
                 encAlg.decrypt(rawCompress, 0, rawCompress.Length, out outLength);
@@ -552,7 +552,7 @@ namespace Secure
             {
                 byte[] rawCompress = new byte[rawInput.Length];
                 rawInput.CopyTo(rawCompress, 0);
-                ContentEncryptionAlg encAlg = algFactory.getEncryptionAlg(CSecure.EncAlgoritm, null, Key);
+                ContentEncryptionAlg encAlg = algFactory.getEncryptionAlg(CSecure.EncAlgorithm, null, Key);
                 int outLength = 0;
                 encAlg.decrypt(rawCompress, 0, rawCompress.Length, out outLength);
 
