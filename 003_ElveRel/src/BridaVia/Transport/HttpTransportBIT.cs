@@ -63,19 +63,18 @@ namespace BridaVia.Transport
         
         public override byte[] post(String uri, byte[] data, String contentType, String expectedContent)
         {
-            byte[] rdata = data;
             Uri dest = new Uri(uri);
             HttpWebRequest req = WebRequest.Create(dest) as HttpWebRequest;
             if (contentType != null) req.ContentType = contentType;
             req.Method = "POST";
-            req.ContentLength = rdata.Length;
+            req.ContentLength = data.Length;
             try
             {
                 req.Proxy = this.proxy2;
                 req.Timeout = this._nTimeout;
                 req.Expect = expectedContent;
                 Stream sw = req.GetRequestStream();
-                sw.Write(rdata, 0, rdata.Length);
+                sw.Write(data, 0, data.Length);
                 sw.Close();
                 WebResponse resp = req.GetResponse();
                 if (!dest.Equals(resp.ResponseUri)) throw new WebException("Віддалений сервер повернув помилку: (404) Не знайдено.", WebExceptionStatus.CacheEntryNotFound);
