@@ -228,14 +228,14 @@ namespace BridaVia.KeyStores
             if (encryptedKey == null) throw new DsInvalidOperationException("empty slot");
             Byte[] data = new Byte[6 + encryptedKey.Length + 4 + textKid.Length + 4 + textSubj.Length];
             data[0] = 0x51; data[1] = 0x4c;
-            Int32 x1, x2, x3, x4, x5, x6;
-            Int32 y1 = 2;
-            x1 = y1; data[x1 + 0] = Convert.ToByte( encryptedKey.Length & 0xff); data[x1 + 1] = (byte)(encryptedKey.Length >> 8);
-            x2 = y1 + 4; Array.Copy(encryptedKey, 0, data, x2, encryptedKey.Length);
-            x3 = x2 + encryptedKey.Length; data[x3 + 0] = Convert.ToByte(textKid.Length & 0xff); data[x3 + 1] = (byte)(textKid.Length >> 8);
-            x4 = x3 + 4; Array.Copy(textKid, 0, data, x4, textKid.Length);
-            x5 = x4 + textKid.Length; data[x5 + 0] = Convert.ToByte( textSubj.Length & 0xff); data[x5 + 1] = (byte)(textSubj.Length >> 8);
-            x6 = x5 + 4; Array.Copy(textSubj, 0, data, x6, textSubj.Length);
+            Int32 keyLenPos, keyPos, kidLenPos, kidPos, subjLenPos, subjPos;
+            Int32 headerLen = 2;
+            keyLenPos = headerLen; data[keyLenPos + 0] = Convert.ToByte( encryptedKey.Length & 0xff); data[keyLenPos + 1] = (byte)(encryptedKey.Length >> 8);
+            keyPos = headerLen + 4; Array.Copy(encryptedKey, 0, data, keyPos, encryptedKey.Length);
+            kidLenPos = keyPos + encryptedKey.Length; data[kidLenPos + 0] = Convert.ToByte(textKid.Length & 0xff); data[kidLenPos + 1] = (byte)(textKid.Length >> 8);
+            kidPos = kidLenPos + 4; Array.Copy(textKid, 0, data, kidPos, textKid.Length);
+            subjLenPos = kidPos + textKid.Length; data[subjLenPos + 0] = Convert.ToByte( textSubj.Length & 0xff); data[subjLenPos + 1] = (byte)(textSubj.Length >> 8);
+            subjPos = subjLenPos + 4; Array.Copy(textSubj, 0, data, subjPos, textSubj.Length);
             return data;
         }
 
