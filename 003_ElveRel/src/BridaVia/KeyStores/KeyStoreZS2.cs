@@ -39,17 +39,17 @@ namespace BridaVia.KeyStores
 			this.algs = algs;
 			var directory = Path.GetDirectoryName(fileMask);
 			var mask = Path.GetFileName(fileMask);
-			var filt = new string[] { fileMask };
+			var files = new string[] { fileMask };
 
 			// A mask containing '*' or '?' loads every matching file, and it may match none,
 			// giving a store with no slots. A plain path must exist.
 			if (mask.IndexOfAny("*?".ToCharArray()) >= 0)
-				filt = Directory.GetFiles(directory.Length > 0 ? directory : ".", mask);
-			else if (!File.Exists(filt[0]))
-				throw new FileNotFoundException("", filt[0]);
+				files = Directory.GetFiles(directory.Length > 0 ? directory : ".", mask);
+			else if (!File.Exists(files[0]))
+				throw new FileNotFoundException("", files[0]);
 
 
-			foreach (var fn in filt)
+			foreach (var fn in files)
 			{
 				var slotIx = addSlot(
 					File.ReadAllBytes(fn),
@@ -380,10 +380,10 @@ namespace BridaVia.KeyStores
 			// at a self-signed issuer or when no issuer is found in any slot.
 			var chain = new Certificate[16];
 			int chainLength = 0;
-			bool nextCert;
+			bool issuerFound;
 			do
 			{
-				nextCert = false;
+				issuerFound = false;
 				for (int j = 0; j < slots.Length; j++)
 				{
 					for (int k = 0; k < slots[j].bagsLength; k++)
@@ -393,14 +393,14 @@ namespace BridaVia.KeyStores
 						{
 							cert = issuer;
 							chain[chainLength++] = cert;
-							nextCert = true;
+							issuerFound = true;
 							break;
 						}
 					}
-					if (nextCert)
+					if (issuerFound)
 						break;
 				}
-			} while (nextCert && !cert.isSelfSigned() && chainLength < chain.Length);
+			} while (issuerFound && !cert.isSelfSigned() && chainLength < chain.Length);
 			Array.Resize(ref chain, chainLength);
 			return chain;
 		}
