@@ -173,17 +173,17 @@ public class FrmDtgColumns : UIConfig.Forms.UIForm {
         }
 
         // Get the next and the current column
-        DTGColumn current = (DTGColumn) bndSrcColumns[nPos + 1];
-        DTGColumn previous = (DTGColumn) bndSrcColumns[nPos];
+        DTGColumn next = (DTGColumn) bndSrcColumns[nPos + 1];
+        DTGColumn current = (DTGColumn) bndSrcColumns[nPos];
 
         // switch the positions
-        int nTempIndex = current.m_nDisplayIndex;
-        current.m_nDisplayIndex = previous.m_nDisplayIndex;
-        previous.m_nDisplayIndex = nTempIndex;
+        int nTempIndex = next.m_nDisplayIndex;
+        next.m_nDisplayIndex = current.m_nDisplayIndex;
+        current.m_nDisplayIndex = nTempIndex;
 
         // Saving those values in the list
-        listColumns[nPos + 1] = previous;
-        listColumns[nPos] = current;
+        listColumns[nPos + 1] = current;
+        listColumns[nPos] = next;
 
         // Refresh those rows
         dtgViewColumns.InvalidateRow(nPos);
