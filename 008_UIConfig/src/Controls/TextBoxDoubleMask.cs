@@ -47,7 +47,7 @@ namespace UIConfig.Controls
 
             if (strDoubleMasked.IndexOf(e.KeyChar) < 0)
             {
-                if (e.KeyChar != 8)
+                if (e.KeyChar != (char)Keys.Back)
                 {
                     e.Handled = true;
                 }
