@@ -384,9 +384,9 @@ public class CFilterItem {
                     .Append(dblVal.ToString().Replace(',', '.'))
                     .Append(sSr);
             } else if(tDataType == typeof(decimal)) {
-                decimal dblVal;
-                dblVal = 0;
-                if(!decimal.TryParse(strFilterValue, out dblVal)) {
+                decimal decVal;
+                decVal = 0;
+                if(!decimal.TryParse(strFilterValue, out decVal)) {
                     strErrConvert = strHeaderText + " !";
                     return strItemResult;
                 }
@@ -394,7 +394,7 @@ public class CFilterItem {
                 sb.Append(sSl)
                     .Append(strDataPropertyName)
                     .Append(sEqual)
-                    .Append(dblVal.ToString().Replace(',', '.'))
+                    .Append(decVal.ToString().Replace(',', '.'))
                     .Append(sSr);
             } else if(tDataType == typeof(DateTime)) {
                 // optimization filter by date
