@@ -72,20 +72,20 @@ namespace UIConfig.Classes
         public bool GetDgvConfiguration(string name, DataGridView dgv)
         {
             // Get SortableList<DTGColumn>
-            SortableList<DTGColumn> st = null;
+            SortableList<DTGColumn> listColumns = null;
             //Check Name
-            st = ConfigTable[name.Trim()] as SortableList<DTGColumn>;
-            if (st == null)
+            listColumns = ConfigTable[name.Trim()] as SortableList<DTGColumn>;
+            if (listColumns == null)
             {
                 return false;
             }
             //try apply configuration
             try
             {
-                for (int i = 0; i < st.Count; i++)
+                for (int i = 0; i < listColumns.Count; i++)
                 {
                     //Set Visible
-                    DTGColumn config = st[i];
+                    DTGColumn config = listColumns[i];
                     for (int j = 0; j < dgv.Columns.Count; j++)
                     {
                         if (dgv.Columns[j].Name == config.m_strName)
