@@ -7,7 +7,7 @@ namespace DBUpdater.MDBUpadate
     /// </summary>
     class CDBVersion
     {
-        private int nFirtsValue = 0;
+        private int nFirstValue = 0;
         private int nSecondValue = 0;
         private int nThirdValue = 0;
 
@@ -19,8 +19,8 @@ namespace DBUpdater.MDBUpadate
         {
             CDBVersion dbCan = new CDBVersion(strDBVersionCandidate);
             CDBVersion dbCur = new CDBVersion(strDBVersionCurrent);
-            if (dbCan.FirtsValue != dbCur.FirtsValue)
-                return dbCan.FirtsValue > dbCur.FirtsValue;
+            if (dbCan.FirstValue != dbCur.FirstValue)
+                return dbCan.FirstValue > dbCur.FirstValue;
             if (dbCan.SecondValue != dbCur.SecondValue)
                 return dbCan.SecondValue > dbCur.SecondValue;
             if (dbCan.ThirdValue > dbCur.ThirdValue)
@@ -49,9 +49,9 @@ namespace DBUpdater.MDBUpadate
                     strDbVer += str[i].ToString();
                 else
                 {
-                    if (nFirtsValue == 0 && !boolFirstParsed)
+                    if (nFirstValue == 0 && !boolFirstParsed)
                     {
-                        nFirtsValue = Convert.ToInt32(strDbVer);
+                        nFirstValue = Convert.ToInt32(strDbVer);
                         boolFirstParsed = true;
                         strDbVer = string.Empty;
                         continue;
@@ -74,10 +74,10 @@ namespace DBUpdater.MDBUpadate
             }
         }
 
-        private int FirtsValue
+        private int FirstValue
         {
-            get { return nFirtsValue; }
-            set { nFirtsValue = value; }
+            get { return nFirstValue; }
+            set { nFirstValue = value; }
         }
 
         private int SecondValue
