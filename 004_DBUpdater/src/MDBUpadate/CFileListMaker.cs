@@ -83,9 +83,9 @@ namespace DBUpdater.MDBUpadate
             // contribute their scripts.
             for (int i = 0; i < nodeList.Count; i++)
             {
-                foreach (string strPath in arlVerCandidates)
+                foreach (string strVerCandidate in arlVerCandidates)
                 {
-                    if (nodeList[i].Attributes["version"].Value == strPath)
+                    if (nodeList[i].Attributes["version"].Value == strVerCandidate)
                     {
                         // InnerXml is the child markup, e.g. <script path="a.sql" /><script
                         // path="b.sql" />, from which ParsePath takes the quoted values.
