@@ -275,8 +275,8 @@ namespace DBUpdater.MDBUpadate
             {
                 int nIndex = strCmd.ToUpper().IndexOf("CREATE TABLE ") + "CREATE TABLE ".Length;
                 string strFromIndex = strCmd.Substring(nIndex).Trim();
-                int nIndex1 = strFromIndex.IndexOf('(');
-                string strTableName = strFromIndex.Substring(0, nIndex1).Trim();
+                int nParenIndex = strFromIndex.IndexOf('(');
+                string strTableName = strFromIndex.Substring(0, nParenIndex).Trim();
                 // True makes the caller skip the command.
                 return IfTableExists(strTableName, out strMsg);
             }
