@@ -12,7 +12,7 @@ namespace DBUpdater.MDBUpadate
     /// Receives each progress or error line. Callers check evtMsg for null first, so having no
     /// subscriber is allowed.
     /// </summary>
-    public delegate void MessageDelefate(string strMsg);
+    public delegate void MessageDelegate(string strMsg);
 
     /// <summary>
     /// Only DbOpenErrorPwd is compared, in GetDbVersion, where it ends the call before the version
@@ -29,7 +29,7 @@ namespace DBUpdater.MDBUpadate
     /// </summary>
     public class CMDBUpdater
     {
-        public MessageDelefate evtMsg;
+        public MessageDelegate evtMsg;
 
         /// <summary>
         /// Splitting is case-sensitive and takes "GO" only on a line of its own, so a word that
@@ -275,8 +275,8 @@ namespace DBUpdater.MDBUpadate
             {
                 int nIndex = strCmd.ToUpper().IndexOf("CREATE TABLE ") + "CREATE TABLE ".Length;
                 string strFromIndex = strCmd.Substring(nIndex).Trim();
-                int nIndex1 = strFromIndex.IndexOf('(');
-                string strTableName = strFromIndex.Substring(0, nIndex1).Trim();
+                int nParenIndex = strFromIndex.IndexOf('(');
+                string strTableName = strFromIndex.Substring(0, nParenIndex).Trim();
                 // True makes the caller skip the command.
                 return IfTableExists(strTableName, out strMsg);
             }
