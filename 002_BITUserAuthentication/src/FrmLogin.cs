@@ -451,7 +451,7 @@ namespace BITUserAuthentication
                         break;
                     case TokenCommon.TokenMediaType.TOKEN337:
                         {
-                            iRetVal = InitCertListFromDeviceToken_377((uint)currDev.UsbSlot, out strError);
+                            iRetVal = InitCertListFromDeviceToken_337((uint)currDev.UsbSlot, out strError);
                             if (iRetVal < 0)
                                 MessageBox.Show(this, string.IsNullOrEmpty(strError) ? "Сертифікати відсутні" : strError, Text,
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -473,7 +473,7 @@ namespace BITUserAuthentication
                         break;
                     case TokenCommon.TokenMediaType.FILE337:
                         {
-                            iRetVal = InitCertListFromFileToken_377((uint)currDev.UsbSlot, out strError);
+                            iRetVal = InitCertListFromFileToken_337((uint)currDev.UsbSlot, out strError);
                             if (iRetVal < 0)
                                 MessageBox.Show(this, string.IsNullOrEmpty(strError) ? "Сертифікати відсутні" : strError, Text,
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -556,7 +556,7 @@ namespace BITUserAuthentication
             }
         }
 
-        private int InitCertListFromDeviceToken_377(uint nSlot, out string strError)
+        private int InitCertListFromDeviceToken_337(uint nSlot, out string strError)
         {
             strError = string.Empty;
             try
@@ -733,7 +733,7 @@ namespace BITUserAuthentication
             }
         }
 
-        private int InitCertListFromFileToken_377(uint nSlot, out string strError)
+        private int InitCertListFromFileToken_337(uint nSlot, out string strError)
         {
             strError = string.Empty;
             try
