@@ -375,7 +375,6 @@ namespace BITUserAuthentication
 
         private void btnCancel_Click(object sender, EventArgs e)
         {
-            string sMessage = string.Empty;
             DialogResult = DialogResult.Cancel;
         }
 
@@ -804,8 +803,7 @@ namespace BITUserAuthentication
             if (cert == null) return null;
             // A new X509Certificate2 is built from the certificate's encoded bytes for display and
             // for opening X509 containers.
-            X509Certificate2 cx509 = new X509Certificate2(cert.Cert.getEncoded());
-            return cx509;
+            return new X509Certificate2(cert.Cert.getEncoded());
         }
 
         private void btnRM_Click(object sender, EventArgs e)
@@ -992,7 +990,7 @@ namespace BITUserAuthentication
             {
                 string strMsg = null;                
                 
-                strMsg = strMsg = string.Format("{0}{1}{2}{1}Inner Exception:{1}{3}", TranslateAuthMsg.NotConnection, Environment.NewLine,exp.Message, exp.InnerException!=null? exp.InnerException.Message:"");
+                strMsg = string.Format("{0}{1}{2}{1}Inner Exception:{1}{3}", TranslateAuthMsg.NotConnection, Environment.NewLine,exp.Message, exp.InnerException!=null? exp.InnerException.Message:"");
 
                 MessageBox.Show(this, strMsg, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 // Any unexpected exception during OK closes the dialog with Cancel.
