@@ -375,7 +375,6 @@ namespace BITUserAuthentication
 
         private void btnCancel_Click(object sender, EventArgs e)
         {
-            string sMessage = string.Empty;
             DialogResult = DialogResult.Cancel;
         }
 
@@ -451,7 +450,7 @@ namespace BITUserAuthentication
                         break;
                     case TokenCommon.TokenMediaType.TOKEN337:
                         {
-                            iRetVal = InitCertListFromDeviceToken_377((uint)currDev.UsbSlot, out strError);
+                            iRetVal = InitCertListFromDeviceToken_337((uint)currDev.UsbSlot, out strError);
                             if (iRetVal < 0)
                                 MessageBox.Show(this, string.IsNullOrEmpty(strError) ? "Сертифікати відсутні" : strError, Text,
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -473,7 +472,7 @@ namespace BITUserAuthentication
                         break;
                     case TokenCommon.TokenMediaType.FILE337:
                         {
-                            iRetVal = InitCertListFromFileToken_377((uint)currDev.UsbSlot, out strError);
+                            iRetVal = InitCertListFromFileToken_337((uint)currDev.UsbSlot, out strError);
                             if (iRetVal < 0)
                                 MessageBox.Show(this, string.IsNullOrEmpty(strError) ? "Сертифікати відсутні" : strError, Text,
                                             MessageBoxButtons.OK, MessageBoxIcon.Error);
@@ -556,7 +555,7 @@ namespace BITUserAuthentication
             }
         }
 
-        private int InitCertListFromDeviceToken_377(uint nSlot, out string strError)
+        private int InitCertListFromDeviceToken_337(uint nSlot, out string strError)
         {
             strError = string.Empty;
             try
@@ -733,7 +732,7 @@ namespace BITUserAuthentication
             }
         }
 
-        private int InitCertListFromFileToken_377(uint nSlot, out string strError)
+        private int InitCertListFromFileToken_337(uint nSlot, out string strError)
         {
             strError = string.Empty;
             try
@@ -804,8 +803,7 @@ namespace BITUserAuthentication
             if (cert == null) return null;
             // A new X509Certificate2 is built from the certificate's encoded bytes for display and
             // for opening X509 containers.
-            X509Certificate2 cx509 = new X509Certificate2(cert.Cert.getEncoded());
-            return cx509;
+            return new X509Certificate2(cert.Cert.getEncoded());
         }
 
         private void btnRM_Click(object sender, EventArgs e)
@@ -992,7 +990,7 @@ namespace BITUserAuthentication
             {
                 string strMsg = null;                
                 
-                strMsg = strMsg = string.Format("{0}{1}{2}{1}Inner Exception:{1}{3}", TranslateAuthMsg.NotConnection, Environment.NewLine,exp.Message, exp.InnerException!=null? exp.InnerException.Message:"");
+                strMsg = string.Format("{0}{1}{2}{1}Inner Exception:{1}{3}", TranslateAuthMsg.NotConnection, Environment.NewLine,exp.Message, exp.InnerException!=null? exp.InnerException.Message:"");
 
                 MessageBox.Show(this, strMsg, Text, MessageBoxButtons.OK, MessageBoxIcon.Information);
                 // Any unexpected exception during OK closes the dialog with Cancel.
