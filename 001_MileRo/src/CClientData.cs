@@ -9,6 +9,6 @@ namespace MileRo
         public static string BrokerID = string.Empty;
         public static string Edrpou = string.Empty;
         public static bool IsMemberBank;
-        public static string CllientName = string.Empty;
+        public static string ClientName = string.Empty;
     }
 }

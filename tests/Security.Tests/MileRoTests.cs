@@ -138,7 +138,7 @@ namespace Security.Tests
                 Assert.False(dsl.IsLoggedIn);
 
                 Assert.Equal("12345678", CClientData.Edrpou);
-                Assert.Equal("ТОВ \"Демо\"", CClientData.CllientName);
+                Assert.Equal("ТОВ \"Демо\"", CClientData.ClientName);
                 Assert.Equal(2, dsl.Data.Tables["tblAcc"].Rows.Count);
                 Assert.Equal(3, dsl.Data.Tables["tblBanks"].Rows.Count);
                 DataTable ext = dsl.Data.Tables["tblExtracts"];
@@ -327,7 +327,7 @@ namespace Security.Tests
         {
             string strDir = Path.Combine(Path.GetTempPath(), "dbf" + Guid.NewGuid().ToString("N"));
             MileRo.Properties.Settings.Default["DbfPath"] = strDir;
-            CClientData.CllientName = "Платіжна організація";
+            CClientData.ClientName = "Платіжна організація";
             CClientData.Edrpou = "";
             DataTable tbl = new DataTable("tblExtracts");
             for (int i = 0; i < 16; i++) tbl.Columns.Add("c" + i, i == 6 ? typeof(DateTime) : i == 8 || i == 9 ? typeof(decimal) : typeof(string));

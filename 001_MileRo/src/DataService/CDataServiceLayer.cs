@@ -257,10 +257,10 @@ namespace MileRo.DataService
                 CClientData.BrokerID = dr["BrokerID"].ToString();
                 CClientData.Edrpou = dr["Edrpou"].ToString();
                 CClientData.IsMemberBank = Convert.ToBoolean(dr["IsMemberBank"]);
-                CClientData.CllientName = dr["ClientName"].ToString();
+                CClientData.ClientName = dr["ClientName"].ToString();
             }
             LastUpdate.dtClientUpdate = dtStart;
-            return CClientData.CllientName;
+            return CClientData.ClientName;
         }
 
         private string UpdateAccounts()

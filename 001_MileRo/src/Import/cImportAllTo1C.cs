@@ -159,7 +159,7 @@ namespace MileRo.Import
                                 insertCmd.Parameters[0].Value = strMfoTo1C;
                                 insertCmd.Parameters[1].Value = strOrgName;
                                 insertCmd.Parameters[2].Value = strOrgOKPO;
-                                insertCmd.Parameters[3].Value = CClientData.CllientName;
+                                insertCmd.Parameters[3].Value = CClientData.ClientName;
                                 insertCmd.Parameters[4].Value = CClientData.Edrpou;
                                 insertCmd.Parameters[5].Value = r[2];
                                 insertCmd.Parameters[6].Value = r[4];
