@@ -289,13 +289,13 @@ namespace MileRo.Guarantee
         /// </summary>
         public string CurrencyToStr(double val)
         {
-            var f = "гривня ";
-            var two = "гривнi ";
-            var five = "гривень ";
+            var seniorOne = "гривня ";
+            var seniorTwo = "гривнi ";
+            var seniorFive = "гривень ";
 
-            var one = "копiйка ";
-            var dw = "копiйки ";
-            var d5 = "копiйок ";
+            var juniorOne = "копiйка ";
+            var juniorTwo = "копiйки ";
+            var juniorFive = "копiйок ";
 
             bool neg = false;
             if (val < 0) { val = -val; neg = true; }
@@ -312,9 +312,9 @@ namespace MileRo.Guarantee
             if (t == 0) sb.Append("0 ");
 
             if (t % 1000 != 0)  // формируем строку для не кратных тысяче значений
-                sb.Append(BaseNumberToStr(t, false, f, two, five));
+                sb.Append(BaseNumberToStr(t, false, seniorOne, seniorTwo, seniorFive));
             else
-                sb.Append(five);
+                sb.Append(seniorFive);
 
             t = t / 1000;
             sb.Insert(0, BaseNumberToStr(t, false, "тисяча", "тисячi", "тисяч"));
@@ -334,7 +334,7 @@ namespace MileRo.Guarantee
 
             // Kopiykas are always written as digits, never in words.
             sb.Append(kop.ToString("00 "));          // копейки - всегда 2 цифры с лидирующим нулем
-            sb.Append(Case(kop, one, dw, d5));    // окончание для копеек
+            sb.Append(Case(kop, juniorOne, juniorTwo, juniorFive));    // окончание для копеек
             return sb.ToString();
         }
         /// <summary>
