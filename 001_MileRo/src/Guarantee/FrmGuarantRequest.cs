@@ -198,7 +198,7 @@ namespace MileRo.Guarantee
             string[] dozens = 
                         {""         ,"десять "     ,"двадцять "   ,"тридцять "  ,"сорок "     ,"п'ятдесят " ,
 	              "шiстдесят "  ,"сiмдесят "   ,"вiсiмдесят ","дев'яносто "};
-            string[] hundredsTwo = 
+            string[] hundreds = 
                         {""         ,"сто "        ,"двiстi "     ,"триста "    ,"чотириста "  ,"п'ятсот "   ,
 	              "шiстсот "    ,"сiмсот "     ,"вiсiмсот "  ,"дев'ятсот "};
             long num = val % 1000;
@@ -214,7 +214,7 @@ namespace MileRo.Guarantee
                 _1_19[1] = "одна "; _1_19[2] = "двi ";
             }
 
-            StringBuilder sb = new StringBuilder(hundredsTwo[num / 100]);
+            StringBuilder sb = new StringBuilder(hundreds[num / 100]);
             if (num % 100 < 20)
                 sb.Append(_1_19[num % 100]);
             else
@@ -230,7 +230,7 @@ namespace MileRo.Guarantee
 
             return sb.ToString();
         }
-        public string strChiefWPorst(string BrokerPost, string FIOshort)
+        public string strChiefWithPost(string BrokerPost, string FIOshort)
         {
             return BrokerPost.Trim() + " " + FIOshort.Trim();
         }
