@@ -304,9 +304,9 @@ namespace MileRo.DataService
                 nSent++;
             }
 
-            byte[] rawModyfied = channel.GetModyfiedDocuments(ArmID, LastUpdate.dtDocsUpdate, out strExMsg);
-            if (rawModyfied == null) throw new Exception(strExMsg);
-            List<byte[]> lstResponses = (List<byte[]>)Extract(rawModyfied);
+            byte[] rawModified = channel.GetModyfiedDocuments(ArmID, LastUpdate.dtDocsUpdate, out strExMsg);
+            if (rawModified == null) throw new Exception(strExMsg);
+            List<byte[]> lstResponses = (List<byte[]>)Extract(rawModified);
             foreach (byte[] rawResponse in lstResponses)
             {
                 RFSSendDocResponse resp = RFSSendDocResponse.Deserialize(rawResponse, out strExMsg);
@@ -340,9 +340,9 @@ namespace MileRo.DataService
                 nSent++;
             }
 
-            byte[] rawModyfied = channel.GetModyfiedGuaranteeRequests(ArmID, LastUpdate.dtGuarantUpdate, out strExMsg);
-            if (rawModyfied == null) throw new Exception(strExMsg);
-            List<byte[]> lstRequests = (List<byte[]>)Extract(rawModyfied);
+            byte[] rawModified = channel.GetModyfiedGuaranteeRequests(ArmID, LastUpdate.dtGuarantUpdate, out strExMsg);
+            if (rawModified == null) throw new Exception(strExMsg);
+            List<byte[]> lstRequests = (List<byte[]>)Extract(rawModified);
             foreach (byte[] rawRequest in lstRequests)
             {
                 DataRow drNew = Serializator.DeserializeGuarant(rawRequest, out strExMsg);

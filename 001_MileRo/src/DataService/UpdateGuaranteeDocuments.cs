@@ -6,7 +6,7 @@ namespace MileRo.DataService
     /// <summary>
     /// Обновление документов гарантии
     /// </summary>
-    /// <param name="nClientGyaranteeID">ID клиентского документа гарантии</param>
+    /// <param name="nClientGuaranteeID">ID клиентского документа гарантии</param>
     /// <param name="dtGuarantDate">Дата документа, который обновился</param>
-    public delegate void UpdateGuarantDelegate(int nClientGyaranteeID, DateTime dtGuarantDate);
+    public delegate void UpdateGuarantDelegate(int nClientGuaranteeID, DateTime dtGuarantDate);
 }
