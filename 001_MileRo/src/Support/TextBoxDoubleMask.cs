@@ -57,7 +57,7 @@ namespace MileRo.Support
 			if (strDoubleMasked.IndexOf(e.KeyChar) < 0)		// not digit, seperator or special key
 			{
 				// Char 8 is Backspace. Every other key outside the mask is swallowed.
-				if (e.KeyChar != (char)8)
+				if (e.KeyChar != (char)Keys.Back)
 					e.Handled = true;
 				else for (;;)
 				{
