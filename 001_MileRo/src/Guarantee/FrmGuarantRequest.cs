@@ -198,7 +198,7 @@ namespace MileRo.Guarantee
             string[] dozens = 
                         {""         ,"десять "     ,"двадцять "   ,"тридцять "  ,"сорок "     ,"п'ятдесят " ,
 	              "шiстдесят "  ,"сiмдесят "   ,"вiсiмдесят ","дев'яносто "};
-            string[] hundredsTwo = 
+            string[] hundreds = 
                         {""         ,"сто "        ,"двiстi "     ,"триста "    ,"чотириста "  ,"п'ятсот "   ,
 	              "шiстсот "    ,"сiмсот "     ,"вiсiмсот "  ,"дев'ятсот "};
             long num = val % 1000;
@@ -214,7 +214,7 @@ namespace MileRo.Guarantee
                 _1_19[1] = "одна "; _1_19[2] = "двi ";
             }
 
-            StringBuilder sb = new StringBuilder(hundredsTwo[num / 100]);
+            StringBuilder sb = new StringBuilder(hundreds[num / 100]);
             if (num % 100 < 20)
                 sb.Append(_1_19[num % 100]);
             else
@@ -230,7 +230,7 @@ namespace MileRo.Guarantee
 
             return sb.ToString();
         }
-        public string strChiefWPorst(string BrokerPost, string FIOshort)
+        public string strChiefWithPost(string BrokerPost, string FIOshort)
         {
             return BrokerPost.Trim() + " " + FIOshort.Trim();
         }
@@ -289,13 +289,13 @@ namespace MileRo.Guarantee
         /// </summary>
         public string CurrencyToStr(double val)
         {
-            var f = "гривня ";
-            var two = "гривнi ";
-            var five = "гривень ";
+            var seniorOne = "гривня ";
+            var seniorTwo = "гривнi ";
+            var seniorFive = "гривень ";
 
-            var one = "копiйка ";
-            var dw = "копiйки ";
-            var d5 = "копiйок ";
+            var juniorOne = "копiйка ";
+            var juniorTwo = "копiйки ";
+            var juniorFive = "копiйок ";
 
             bool neg = false;
             if (val < 0) { val = -val; neg = true; }
@@ -312,9 +312,9 @@ namespace MileRo.Guarantee
             if (t == 0) sb.Append("0 ");
 
             if (t % 1000 != 0)  // формируем строку для не кратных тысяче значений
-                sb.Append(BaseNumberToStr(t, false, f, two, five));
+                sb.Append(BaseNumberToStr(t, false, seniorOne, seniorTwo, seniorFive));
             else
-                sb.Append(five);
+                sb.Append(seniorFive);
 
             t = t / 1000;
             sb.Insert(0, BaseNumberToStr(t, false, "тисяча", "тисячi", "тисяч"));
@@ -334,7 +334,7 @@ namespace MileRo.Guarantee
 
             // Kopiykas are always written as digits, never in words.
             sb.Append(kop.ToString("00 "));          // копейки - всегда 2 цифры с лидирующим нулем
-            sb.Append(Case(kop, one, dw, d5));    // окончание для копеек
+            sb.Append(Case(kop, juniorOne, juniorTwo, juniorFive));    // окончание для копеек
             return sb.ToString();
         }
         /// <summary>
