@@ -4,10 +4,10 @@ using System.Text;
 
 namespace ElveRel.Token318
 {
-    public class NKICadrDemo : NKICardBase
+    public class NKICardDemo : NKICardBase
     {
 
-        public NKICadrDemo(string strCardName, string strCardPin) : base(strCardName, strCardPin) { }
+        public NKICardDemo(string strCardName, string strCardPin) : base(strCardName, strCardPin) { }
 
         override public List<StringBuilder> EnumCards(out string strError) {
 
