@@ -39,7 +39,7 @@ namespace ElveRel.Token318
 
         public bool CheckDeviceType(string strCardName, out string strError)
         {
-            return cNKICard.CheckDiviceType(strCardName, out strError);
+            return cNKICard.CheckDeviceType(strCardName, out strError);
         }
 
         public byte[] GetSertRawFromNKI(string strCardName, byte nCertNo, out string strError)

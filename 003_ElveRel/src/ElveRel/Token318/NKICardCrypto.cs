@@ -63,7 +63,7 @@ namespace ElveRel.Token318
             return null;
         }
 
-        override public bool CheckDiviceType(string strCardName, out string strError)
+        override public bool CheckDeviceType(string strCardName, out string strError)
         {
             try
             {

@@ -23,7 +23,7 @@ namespace ElveRel.Token318
             catch (Exception ex) { strError = ex.Message; return null; }
         }
 
-        override public bool CheckDiviceType(string strCardName, out string strError)
+        override public bool CheckDeviceType(string strCardName, out string strError)
         {
             strError = string.Empty;
             return true;
