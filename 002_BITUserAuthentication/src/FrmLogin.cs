@@ -514,7 +514,7 @@ namespace BITUserAuthentication
                 List<Certificate> lstCertificates = new List<Certificate>();
                 strErr = string.Empty;
                 // Only one certificate is read from a 318 card, so the list has at most one entry.
-                byte[] baCert = NKICard.Instance.GetSertRawFromNKI(strCardName, 1, out strErr);
+                byte[] baCert = NKICard.Instance.GetCertRawFromNKI(strCardName, 1, out strErr);
                 if (baCert != null && strErr.Length <= 0)
                 {
                     Certificate crt = new Certificate(baCert);

@@ -42,9 +42,9 @@ namespace ElveRel.Token318
             return cNKICard.CheckDeviceType(strCardName, out strError);
         }
 
-        public byte[] GetSertRawFromNKI(string strCardName, byte nCertNo, out string strError)
+        public byte[] GetCertRawFromNKI(string strCardName, byte nCertNo, out string strError)
         {
-            byte[] outRaw = cNKICard.GetSertRawFromNKI(strCardName, nCertNo, out strError);
+            byte[] outRaw = cNKICard.GetCertRawFromNKI(strCardName, nCertNo, out strError);
             if (strError.Length > 0)
             {
                 if (evtProcessError != null)

@@ -20,7 +20,7 @@ namespace ElveRel.Token318
 
         public abstract List<StringBuilder> EnumCards(out string strError);
         public abstract bool CheckDeviceType(string strCardName, out string strError);
-        public abstract byte[] GetSertRawFromNKI(string strCardName, byte nCertNo, out string strError);
+        public abstract byte[] GetCertRawFromNKI(string strCardName, byte nCertNo, out string strError);
 
 
     }

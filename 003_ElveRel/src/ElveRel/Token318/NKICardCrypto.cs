@@ -89,7 +89,7 @@ namespace ElveRel.Token318
             catch (Exception ex) { strError = ex.Message; return false; }
         }
 
-        override public byte[] GetSertRawFromNKI(string strCardName, byte nCertNo, out string strError)
+        override public byte[] GetCertRawFromNKI(string strCardName, byte nCertNo, out string strError)
         {
             uint hContext = 0;
             strError = string.Empty;

@@ -29,12 +29,12 @@ namespace ElveRel.Token318
             return true;
         }
 
-        override public byte[] GetSertRawFromNKI(string strCardName, byte nCertNo, out string strError)
+        override public byte[] GetCertRawFromNKI(string strCardName, byte nCertNo, out string strError)
         {
-            return GetSertRawFromNKI(nCertNo, out strError);
+            return GetCertRawFromNKI(nCertNo, out strError);
         }
 
-        public byte[] GetSertRawFromNKI(byte nCertNo, out string strError)
+        public byte[] GetCertRawFromNKI(byte nCertNo, out string strError)
         {
             strError = string.Empty;
             try
