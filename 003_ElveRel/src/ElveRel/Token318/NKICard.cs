@@ -25,12 +25,12 @@ namespace ElveRel.Token318
 
         }
 
-        class GetInsatnce
+        class GetInstance
         {
             internal static readonly NKICard instance = new NKICard();
         }
 
-        public static NKICard Instance { get { return GetInsatnce.instance; } }
+        public static NKICard Instance { get { return GetInstance.instance; } }
 
         public List<StringBuilder> EnumCards(out string strError)
         {

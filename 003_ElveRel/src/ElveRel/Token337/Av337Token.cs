@@ -18,12 +18,12 @@ namespace ElveRel.Token337
             cFileToken = new Av337FileTokenCrypto();
         }
 
-        class GetInsatnce
+        class GetInstance
         {
             internal static readonly Av337Token instance = new Av337Token();
         }
 
-        public static Av337Token Instance { get { return GetInsatnce.instance; } }
+        public static Av337Token Instance { get { return GetInstance.instance; } }
 
         public List<DeviceInfo> GetDeviceTokenList(out string strError)
         {
