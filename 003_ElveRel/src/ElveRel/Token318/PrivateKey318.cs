@@ -167,16 +167,16 @@ namespace ElveRel.Token318
             byte[] pubDataBuffer = new byte[pubDataLen];
             System.Buffer.BlockCopy(encryptedKey, (0x11), pubDataBuffer, 0, pubDataLen);
 
-            int macDataLen = encryptedKey[42];
+            int encDataLen = encryptedKey[42];
 
-            byte[] macDataBuffer = new byte[macDataLen];
-            System.Buffer.BlockCopy(encryptedKey, (0x2B), macDataBuffer, 0, macDataLen);
+            byte[] encDataBuffer = new byte[encDataLen];
+            System.Buffer.BlockCopy(encryptedKey, (0x2B), encDataBuffer, 0, encDataLen);
 
-            int encryptedKeyLen = eLen - 0x55;
-            byte[] encryptedKeyBuffer = new byte[encryptedKeyLen];
-            System.Buffer.BlockCopy(encryptedKey, 0x55, encryptedKeyBuffer, 0, encryptedKeyLen);
+            int macLen = eLen - 0x55;
+            byte[] macBuffer = new byte[macLen];
+            System.Buffer.BlockCopy(encryptedKey, 0x55, macBuffer, 0, macLen);
 
-            session.unwrapKey(pubDataBuffer, encryptedKey[0x10],  macDataBuffer, encryptedKey[0x2A], encryptedKeyBuffer, ref keyBuffer);
+            session.unwrapKey(pubDataBuffer, encryptedKey[0x10],  encDataBuffer, encryptedKey[0x2A], macBuffer, ref keyBuffer);
 
             return keyBuffer;
 
