@@ -35,13 +35,13 @@ namespace ElveRel.Token318
                     List<StringBuilder> readerNames = new List<StringBuilder>(2);
                     for (int i = (int)1; i < 10; i++)
                     {
-                        StringBuilder getReaderName = new StringBuilder(100);
-                        nError = NKI.nkiEnumDevices(i, true, getReaderName);
+                        StringBuilder sbReaderName = new StringBuilder(100);
+                        nError = NKI.nkiEnumDevices(i, true, sbReaderName);
                         if (nError == 0)
                         {
-                            if (getReaderName.ToString() != "")
+                            if (sbReaderName.ToString() != "")
                             {
-                                readerNames.Add(getReaderName);
+                                readerNames.Add(sbReaderName);
                             }
                         }
                         else

@@ -14,9 +14,9 @@ namespace ElveRel.Token318
             try
             {
                 strError = string.Empty;
-                StringBuilder getReaderName = new StringBuilder("ISC Reader 378 0");
+                StringBuilder sbReaderName = new StringBuilder("ISC Reader 378 0");
                 List<StringBuilder> readerNames = new List<StringBuilder>(1);
-                readerNames.Add(getReaderName);
+                readerNames.Add(sbReaderName);
 
                 return readerNames;
             }

@@ -21,13 +21,13 @@ namespace ElveRel.Token318
         }
         
 
-        public Boolean getReaderName(int ix, ref String outbufs128)
+        public Boolean getReaderName(int ix, ref String strReaderName)
         {
-            StringBuilder getReaderName = new StringBuilder(100);
-            byte err = NKI.nkiEnumDevices(ix, true, getReaderName);
+            StringBuilder sbReaderName = new StringBuilder(100);
+            byte err = NKI.nkiEnumDevices(ix, true, sbReaderName);
             if (err == 0)
             {
-                outbufs128 = getReaderName.ToString();
+                strReaderName = sbReaderName.ToString();
             }
             return (err == 0);
         }

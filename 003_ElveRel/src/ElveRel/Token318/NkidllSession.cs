@@ -24,14 +24,14 @@ namespace ElveRel.Token318
             hContext = aHandle;
             signatureSize = 0;
             NKIinfo nkiInfo = new NKIinfo();
-            byte neError = NKI.nkiGetInfo(hContext, ref nkiInfo);
-            if (neError != 0) { Logout(); throw new Exception(NKIErrorCodes.GetError(neError)); }
+            byte nError = NKI.nkiGetInfo(hContext, ref nkiInfo);
+            if (nError != 0) { Logout(); throw new Exception(NKIErrorCodes.GetError(nError)); }
             signatureSize = nkiInfo.dssize;
 
             uint crySize = (uint)uzByNki.Length;
             byte cryMode = 0x07;
-            neError = NKI.nkiGetCryptoParams(hContext, cryMode, uzByNki, ref crySize);
-            if (neError != 0) { Logout(); throw new Exception(NKIErrorCodes.GetError(neError)); }
+            nError = NKI.nkiGetCryptoParams(hContext, cryMode, uzByNki, ref crySize);
+            if (nError != 0) { Logout(); throw new Exception(NKIErrorCodes.GetError(nError)); }
 
 
         }
