@@ -33,15 +33,15 @@ namespace ElveRel.Token337
             strError = string.Empty;
             List<Certificate> oList = new List<Certificate>();
             Pkcs11Session oSession = null;
-            CK_ATTRIBUTE[] arrAttribute1 = null;
+            CK_ATTRIBUTE[] arrSearchTemplate = null;
             try
             {
                 oSession = AvDeviceToken337.p11Module.newSession(nSlotID);
                 uint[] arrCertIDs = null;
 
                 //Получаем из токена список объектов сертификатов 
-                arrAttribute1 = new CK_ATTRIBUTE[] { AttributeUtil.CreateClassAttribute(CKO.CERTIFICATE) };		// Object class
-                oSession.findObjectsInit(arrAttribute1);
+                arrSearchTemplate = new CK_ATTRIBUTE[] { AttributeUtil.CreateClassAttribute(CKO.CERTIFICATE) };		// Object class
+                oSession.findObjectsInit(arrSearchTemplate);
                 // Asks for up to 999 handles in one call; the search is then finished so the
                 // session can run other operations.
                 oSession.findObjects(out arrCertIDs, 999);
@@ -52,17 +52,17 @@ namespace ElveRel.Token337
                 {
                     // A certificate that cannot be read or parsed is dropped without any message;
                     // the remaining ones are still returned.
-                    CK_ATTRIBUTE[] oAttibute = new CK_ATTRIBUTE[1];
+                    CK_ATTRIBUTE[] oAttribute = new CK_ATTRIBUTE[1];
                     try
                     {
                         //CkaCodes.CKA_VALUE - Value of the object (ex. certificate) (byte array)
-                        oAttibute[0] = new CK_ATTRIBUTE();
-                        oAttibute[0].type = CkaCodes.CKA_VALUE;
-                        oSession.getAttributeValue(nCertID, ref oAttibute);
+                        oAttribute[0] = new CK_ATTRIBUTE();
+                        oAttribute[0].type = CkaCodes.CKA_VALUE;
+                        oSession.getAttributeValue(nCertID, ref oAttribute);
                         // Buffer size is the length the token reported, e.g. 1200 bytes gives a
                         // 1200-byte array.
-                        byte[] cert = new byte[(int)(oAttibute[0].ulValueLen)];
-                        System.Runtime.InteropServices.Marshal.Copy(oAttibute[0].pValue, cert, 0, cert.Length);
+                        byte[] cert = new byte[(int)(oAttribute[0].ulValueLen)];
+                        System.Runtime.InteropServices.Marshal.Copy(oAttribute[0].pValue, cert, 0, cert.Length);
                         oList.Add(new Certificate(cert));
                     }
                     catch
@@ -72,7 +72,7 @@ namespace ElveRel.Token337
                     {
                         // Freed after the bytes were copied into managed memory, and also when
                         // reading or parsing failed.
-                        AttributeUtil.freeAttribute(ref oAttibute[0]);
+                        AttributeUtil.freeAttribute(ref oAttribute[0]);
                     }
                 }
             }
@@ -88,8 +88,8 @@ namespace ElveRel.Token337
             }
             finally
             {
-                if (arrAttribute1 != null)
-                    AttributeUtil.freeAttribute(ref arrAttribute1[0]);
+                if (arrSearchTemplate != null)
+                    AttributeUtil.freeAttribute(ref arrSearchTemplate[0]);
                 if (oSession != null)
                 {
                     try
