@@ -33,7 +33,7 @@ namespace ElveRel.Token318
                     strError = string.Empty;
                     byte nError = 0;
                     List<StringBuilder> readerNames = new List<StringBuilder>(2);
-                    for (int i = (int)1; i < 10; i++)
+                    for (int i = 1; i < 10; i++)
                     {
                         StringBuilder sbReaderName = new StringBuilder(100);
                         nError = NKI.nkiEnumDevices(i, true, sbReaderName);
@@ -108,7 +108,7 @@ namespace ElveRel.Token318
                 strError = NKIErrorCodes.GetError(nkiError);
             else
             {
-                nkiError = NKI.nkiOpenSession(hContext, strCardName, (byte[])null);
+                nkiError = NKI.nkiOpenSession(hContext, strCardName, null);
                 if (nkiError != 0)
                     strError = NKIErrorCodes.GetError(nkiError);
                 else

@@ -62,7 +62,7 @@ namespace ElveRel.Token318
             if (err != 0)
                 throw new Exception(NKIErrorCodes.GetError(err));
 
-            err = NKI.nkiOpenSession(hctx, readerName, (byte[])null);
+            err = NKI.nkiOpenSession(hctx, readerName, null);
             if (err != 0)
             {
                 NKI.nkiDestroyContext(ref hctx);
