@@ -113,16 +113,15 @@ namespace ElveRel.Token318
                     strError = NKIErrorCodes.GetError(nkiError);
                 else
                 {
-                    byte certNo = nCertNo;
                     uint certSize = 0;
 
-                    nkiError = NKI.nkiGetCertSize(hContext, certNo, ref certSize);
+                    nkiError = NKI.nkiGetCertSize(hContext, nCertNo, ref certSize);
                     if (nkiError != 0)
                         strError = NKIErrorCodes.GetError(nkiError);
                     else
                     {
                         certRaw = new byte[certSize];
-                        nkiError = NKI.nkiGetCert(hContext, certNo, certRaw);
+                        nkiError = NKI.nkiGetCert(hContext, nCertNo, certRaw);
                         if (nkiError != 0)
                             strError = NKIErrorCodes.GetError(nkiError);
                             

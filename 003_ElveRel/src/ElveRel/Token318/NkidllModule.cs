@@ -68,8 +68,7 @@ namespace ElveRel.Token318
                 NKI.nkiDestroyContext(ref hctx);
                 throw new Exception(NKIErrorCodes.GetError(err));
             }
-            NkidllSession session = new NkidllSession(this, hctx);
-          return session;
+            return new NkidllSession(this, hctx);
 
         }
 

@@ -34,8 +34,7 @@ namespace ElveRel.Token337
         {
             // Always an empty list with no error, without touching any device.
             strError = string.Empty;
-            List<Certificate> oList = new List<Certificate>();
-            return oList;
+            return new List<Certificate>();
         }
 
         /// <summary>
