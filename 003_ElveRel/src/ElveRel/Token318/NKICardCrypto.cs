@@ -46,7 +46,7 @@ namespace ElveRel.Token318
                         }
                         else
                         {
-                            if (nError == 52)
+                            if (nError == NKIErrorCodes.nkiOutOfRange)
                                 return readerNames;
 
                             strError = NKIErrorCodes.GetError(nError);

@@ -120,7 +120,7 @@ namespace ElveRel.Token318
             byte[] kek = new byte[24];
             byte err = NKI.nkiGetSessionKey(hContext, key, kek, spub, null);
 
-            if (err != 0 && err != 104)
+            if (err != 0 && err != NKIErrorCodes.nkiInvalidToken)
                 throw new Exception(NKIErrorCodes.GetError(err));
 
     
