@@ -19,18 +19,18 @@ namespace ElveRel.Token318
         NKICard() {
 
             if (bIsStub)
-                cNKICard = new NKICadrDemo(string.Empty, "12345678");
+                cNKICard = new NKICardDemo(string.Empty, "12345678");
             else
                 cNKICard = new NKICardCrypto(string.Empty, "12345678");
 
         }
 
-        class GetInsatnce
+        class GetInstance
         {
             internal static readonly NKICard instance = new NKICard();
         }
 
-        public static NKICard Instance { get { return GetInsatnce.instance; } }
+        public static NKICard Instance { get { return GetInstance.instance; } }
 
         public List<StringBuilder> EnumCards(out string strError)
         {
@@ -39,12 +39,12 @@ namespace ElveRel.Token318
 
         public bool CheckDeviceType(string strCardName, out string strError)
         {
-            return cNKICard.CheckDiviceType(strCardName, out strError);
+            return cNKICard.CheckDeviceType(strCardName, out strError);
         }
 
-        public byte[] GetSertRawFromNKI(string strCardName, byte nCertNo, out string strError)
+        public byte[] GetCertRawFromNKI(string strCardName, byte nCertNo, out string strError)
         {
-            byte[] outRaw = cNKICard.GetSertRawFromNKI(strCardName, nCertNo, out strError);
+            byte[] outRaw = cNKICard.GetCertRawFromNKI(strCardName, nCertNo, out strError);
             if (strError.Length > 0)
             {
                 if (evtProcessError != null)

@@ -33,20 +33,20 @@ namespace ElveRel.Token318
                     strError = string.Empty;
                     byte nError = 0;
                     List<StringBuilder> readerNames = new List<StringBuilder>(2);
-                    for (int i = (int)1; i < 10; i++)
+                    for (int i = 1; i < 10; i++)
                     {
-                        StringBuilder getReaderName = new StringBuilder(100);
-                        nError = NKI.nkiEnumDevices(i, true, getReaderName);
+                        StringBuilder sbReaderName = new StringBuilder(100);
+                        nError = NKI.nkiEnumDevices(i, true, sbReaderName);
                         if (nError == 0)
                         {
-                            if (getReaderName.ToString() != "")
+                            if (sbReaderName.ToString() != "")
                             {
-                                readerNames.Add(getReaderName);
+                                readerNames.Add(sbReaderName);
                             }
                         }
                         else
                         {
-                            if (nError == 52)
+                            if (nError == NKIErrorCodes.nkiOutOfRange)
                                 return readerNames;
 
                             strError = NKIErrorCodes.GetError(nError);
@@ -63,7 +63,7 @@ namespace ElveRel.Token318
             return null;
         }
 
-        override public bool CheckDiviceType(string strCardName, out string strError)
+        override public bool CheckDeviceType(string strCardName, out string strError)
         {
             try
             {
@@ -89,7 +89,7 @@ namespace ElveRel.Token318
             catch (Exception ex) { strError = ex.Message; return false; }
         }
 
-        override public byte[] GetSertRawFromNKI(string strCardName, byte nCertNo, out string strError)
+        override public byte[] GetCertRawFromNKI(string strCardName, byte nCertNo, out string strError)
         {
             uint hContext = 0;
             strError = string.Empty;
@@ -108,21 +108,20 @@ namespace ElveRel.Token318
                 strError = NKIErrorCodes.GetError(nkiError);
             else
             {
-                nkiError = NKI.nkiOpenSession(hContext, strCardName, (byte[])null);
+                nkiError = NKI.nkiOpenSession(hContext, strCardName, null);
                 if (nkiError != 0)
                     strError = NKIErrorCodes.GetError(nkiError);
                 else
                 {
-                    byte certNo = nCertNo;
                     uint certSize = 0;
 
-                    nkiError = NKI.nkiGetCertSize(hContext, certNo, ref certSize);
+                    nkiError = NKI.nkiGetCertSize(hContext, nCertNo, ref certSize);
                     if (nkiError != 0)
                         strError = NKIErrorCodes.GetError(nkiError);
                     else
                     {
                         certRaw = new byte[certSize];
-                        nkiError = NKI.nkiGetCert(hContext, certNo, certRaw);
+                        nkiError = NKI.nkiGetCert(hContext, nCertNo, certRaw);
                         if (nkiError != 0)
                             strError = NKIErrorCodes.GetError(nkiError);
                             

@@ -21,13 +21,13 @@ namespace ElveRel.Token318
         }
         
 
-        public Boolean getReaderName(int ix, ref String outbufs128)
+        public Boolean getReaderName(int ix, ref String strReaderName)
         {
-            StringBuilder getReaderName = new StringBuilder(100);
-            byte err = NKI.nkiEnumDevices(ix, true, getReaderName);
+            StringBuilder sbReaderName = new StringBuilder(100);
+            byte err = NKI.nkiEnumDevices(ix, true, sbReaderName);
             if (err == 0)
             {
-                outbufs128 = getReaderName.ToString();
+                strReaderName = sbReaderName.ToString();
             }
             return (err == 0);
         }
@@ -62,14 +62,13 @@ namespace ElveRel.Token318
             if (err != 0)
                 throw new Exception(NKIErrorCodes.GetError(err));
 
-            err = NKI.nkiOpenSession(hctx, readerName, (byte[])null);
+            err = NKI.nkiOpenSession(hctx, readerName, null);
             if (err != 0)
             {
                 NKI.nkiDestroyContext(ref hctx);
                 throw new Exception(NKIErrorCodes.GetError(err));
             }
-            NkidllSession session = new NkidllSession(this, hctx);
-          return session;
+            return new NkidllSession(this, hctx);
 
         }
 

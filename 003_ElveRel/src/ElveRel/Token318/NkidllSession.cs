@@ -9,14 +9,14 @@ namespace ElveRel.Token318
         protected uint hContext;
         protected int signatureSize;
         protected byte[] uzByNki = new byte[64];
-        private static byte[] Uz1141_u2l = {(byte)0x8a, 0x09, (byte)0xcd, 0x46, (byte)0x9e, 0x6b, 0x74, (byte)0xb5,
-                                      0x2f, 0x31, 0x13, (byte)0xfc, 0x57, (byte)0xe0, (byte)0xa8, (byte)0xd2,
-                                      0x3f, (byte)0x86, (byte)0xd5, (byte)0x98, 0x6e, (byte)0xbb, (byte)0xfa, 0x04,
-                                      0x2c, 0x50, (byte)0xc3, (byte)0xa7, 0x42, (byte)0xe9, 0x11, 0x7d,
-                                      0x2f, (byte)0x88, (byte)0x9e, 0x79, 0x57, (byte)0xf2, 0x00, (byte)0xbd,
-                                      (byte)0xcc, 0x16, (byte)0xd1, (byte)0xe5, (byte)0xab, 0x34, 0x63, 0x4a,
-                                      0x13, 0x28, 0x3b, (byte)0xe5, 0x66, (byte)0xd4, (byte)0xbe, (byte)0x8a,
-                                      (byte)0xf2, (byte)0xac, (byte)0xc1, 0x57, 0x79, (byte)0x9f, 0x0d, 0x40 };
+        private static byte[] Uz1141_u2l = {0x8a, 0x09, 0xcd, 0x46, 0x9e, 0x6b, 0x74, 0xb5,
+                                      0x2f, 0x31, 0x13, 0xfc, 0x57, 0xe0, 0xa8, 0xd2,
+                                      0x3f, 0x86, 0xd5, 0x98, 0x6e, 0xbb, 0xfa, 0x04,
+                                      0x2c, 0x50, 0xc3, 0xa7, 0x42, 0xe9, 0x11, 0x7d,
+                                      0x2f, 0x88, 0x9e, 0x79, 0x57, 0xf2, 0x00, 0xbd,
+                                      0xcc, 0x16, 0xd1, 0xe5, 0xab, 0x34, 0x63, 0x4a,
+                                      0x13, 0x28, 0x3b, 0xe5, 0x66, 0xd4, 0xbe, 0x8a,
+                                      0xf2, 0xac, 0xc1, 0x57, 0x79, 0x9f, 0x0d, 0x40 };
 
         public NkidllSession(NkidllModule aModule, uint aHandle)
         {
@@ -24,14 +24,14 @@ namespace ElveRel.Token318
             hContext = aHandle;
             signatureSize = 0;
             NKIinfo nkiInfo = new NKIinfo();
-            byte neError = NKI.nkiGetInfo(hContext, ref nkiInfo);
-            if (neError != 0) { Logout(); throw new Exception(NKIErrorCodes.GetError(neError)); }
+            byte nError = NKI.nkiGetInfo(hContext, ref nkiInfo);
+            if (nError != 0) { Logout(); throw new Exception(NKIErrorCodes.GetError(nError)); }
             signatureSize = nkiInfo.dssize;
 
             uint crySize = (uint)uzByNki.Length;
             byte cryMode = 0x07;
-            neError = NKI.nkiGetCryptoParams(hContext, cryMode, uzByNki, ref crySize);
-            if (neError != 0) { Logout(); throw new Exception(NKIErrorCodes.GetError(neError)); }
+            nError = NKI.nkiGetCryptoParams(hContext, cryMode, uzByNki, ref crySize);
+            if (nError != 0) { Logout(); throw new Exception(NKIErrorCodes.GetError(nError)); }
 
 
         }
@@ -120,7 +120,7 @@ namespace ElveRel.Token318
             byte[] kek = new byte[24];
             byte err = NKI.nkiGetSessionKey(hContext, key, kek, spub, null);
 
-            if (err != 0 && err != 104)
+            if (err != 0 && err != NKIErrorCodes.nkiInvalidToken)
                 throw new Exception(NKIErrorCodes.GetError(err));
 
     

@@ -4,37 +4,37 @@ using System.Text;
 
 namespace ElveRel.Token318
 {
-    public class NKICadrDemo : NKICardBase
+    public class NKICardDemo : NKICardBase
     {
 
-        public NKICadrDemo(string strCardName, string strCardPin) : base(strCardName, strCardPin) { }
+        public NKICardDemo(string strCardName, string strCardPin) : base(strCardName, strCardPin) { }
 
         override public List<StringBuilder> EnumCards(out string strError) {
 
             try
             {
                 strError = string.Empty;
-                StringBuilder getReaderName = new StringBuilder("ISC Reader 378 0");
+                StringBuilder sbReaderName = new StringBuilder("ISC Reader 378 0");
                 List<StringBuilder> readerNames = new List<StringBuilder>(1);
-                readerNames.Add(getReaderName);
+                readerNames.Add(sbReaderName);
 
                 return readerNames;
             }
             catch (Exception ex) { strError = ex.Message; return null; }
         }
 
-        override public bool CheckDiviceType(string strCardName, out string strError)
+        override public bool CheckDeviceType(string strCardName, out string strError)
         {
             strError = string.Empty;
             return true;
         }
 
-        override public byte[] GetSertRawFromNKI(string strCardName, byte nCertNo, out string strError)
+        override public byte[] GetCertRawFromNKI(string strCardName, byte nCertNo, out string strError)
         {
-            return GetSertRawFromNKI(nCertNo, out strError);
+            return GetCertRawFromNKI(nCertNo, out strError);
         }
 
-        public byte[] GetSertRawFromNKI(byte nCertNo, out string strError)
+        public byte[] GetCertRawFromNKI(byte nCertNo, out string strError)
         {
             strError = string.Empty;
             try
