@@ -135,13 +135,13 @@ namespace Security.Tests
         [Fact]
         public void CardWithoutCertificateLeavesCertificateListEmpty()
         {
-            // The project's demo 318 card (NKICardDemo), a reader whose card yields no certificate, during the refresh.
+            // The project's demo 318 card (NKICadrDemo), a reader whose card yields no certificate, during the refresh.
             FieldInfo fiCard = typeof(NKICard).GetField("cNKICard", BindingFlags.Static | BindingFlags.NonPublic);
             object cardOld = fiCard.GetValue(NKICard.Instance);
             using (FrmLogin f = Show(new FrmLogin("uk-UA"), fx.Folder))
             {
                 ComboBox cmbDev = Ctl<ComboBox>(f, "cmbNKICards");
-                fiCard.SetValue(null, new NKICardDemo(string.Empty, string.Empty));
+                fiCard.SetValue(null, new NKICadrDemo(string.Empty, string.Empty));
                 try { MileRoTests.ClosingMessageBoxes(f, () => Ctl<Button>(f, "btnRefreshDeviceList").PerformClick()); }
                 finally { fiCard.SetValue(null, cardOld); }
                 Assert.Equal(new[] { "ISC Reader 378 0", "user.pfx" }, Devices(f));

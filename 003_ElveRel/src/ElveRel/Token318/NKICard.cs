@@ -19,7 +19,7 @@ namespace ElveRel.Token318
         NKICard() {
 
             if (bIsStub)
-                cNKICard = new NKICardDemo(string.Empty, "12345678");
+                cNKICard = new NKICadrDemo(string.Empty, "12345678");
             else
                 cNKICard = new NKICardCrypto(string.Empty, "12345678");
 

@@ -4,10 +4,10 @@ using System.Text;
 
 namespace ElveRel.Token318
 {
-    public class NKICardDemo : NKICardBase
+    public class NKICadrDemo : NKICardBase
     {
 
-        public NKICardDemo(string strCardName, string strCardPin) : base(strCardName, strCardPin) { }
+        public NKICadrDemo(string strCardName, string strCardPin) : base(strCardName, strCardPin) { }
 
         override public List<StringBuilder> EnumCards(out string strError) {
 
