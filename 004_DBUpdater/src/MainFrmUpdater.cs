@@ -38,7 +38,7 @@ namespace DBUpdater
                 mdbUpdater = new CMDBUpdater(strTargetDir);
                 // Every message the updater raises, including per-command errors, is appended to
                 // the log box.
-                mdbUpdater.evtMsg += new MessageDelegate(ShowLog);
+                mdbUpdater.evtMsg += new MessageDelefate(ShowLog);
 
                 string strMsg = string.Empty;
                 if (!mdbUpdater.GetDbVersion(out strDbVersionCurrent, out strMsg))

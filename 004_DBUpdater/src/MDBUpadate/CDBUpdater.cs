@@ -12,7 +12,7 @@ namespace DBUpdater.MDBUpadate
     /// Receives each progress or error line. Callers check evtMsg for null first, so having no
     /// subscriber is allowed.
     /// </summary>
-    public delegate void MessageDelegate(string strMsg);
+    public delegate void MessageDelefate(string strMsg);
 
     /// <summary>
     /// Only DbOpenErrorPwd is compared, in GetDbVersion, where it ends the call before the version
@@ -29,7 +29,7 @@ namespace DBUpdater.MDBUpadate
     /// </summary>
     public class CMDBUpdater
     {
-        public MessageDelegate evtMsg;
+        public MessageDelefate evtMsg;
 
         /// <summary>
         /// Splitting is case-sensitive and takes "GO" only on a line of its own, so a word that
