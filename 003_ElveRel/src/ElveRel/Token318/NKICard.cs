@@ -25,12 +25,12 @@ namespace ElveRel.Token318
 
         }
 
-        class GetInstance
+        class GetInsatnce
         {
             internal static readonly NKICard instance = new NKICard();
         }
 
-        public static NKICard Instance { get { return GetInstance.instance; } }
+        public static NKICard Instance { get { return GetInsatnce.instance; } }
 
         public List<StringBuilder> EnumCards(out string strError)
         {

@@ -18,12 +18,12 @@ namespace ElveRel.Token337
             cFileToken = new Av337FileTokenCrypto();
         }
 
-        class GetInstance
+        class GetInsatnce
         {
             internal static readonly Av337Token instance = new Av337Token();
         }
 
-        public static Av337Token Instance { get { return GetInstance.instance; } }
+        public static Av337Token Instance { get { return GetInsatnce.instance; } }
 
         public List<DeviceInfo> GetDeviceTokenList(out string strError)
         {
